@@ -1,0 +1,434 @@
+using Ical.Net;
+using Ical.Net.CalendarComponents;
+using Ical.Net.DataTypes;
+using Itenso.TimePeriod;
+using Microsoft.EntityFrameworkCore;
+using GALREVAN.BaseService.DB;
+using GALREVAN.BaseService.Entities;
+using GALREVAN.Framework.Cache;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+
+namespace GALREVAN.BaseService.Business.CalendarEvent
+{
+    public class SqlCalendarService : ICalendarService
+    {
+        
+        private const string CachePrefix = "Calendar";
+
+        private readonly BaseServiceDbContext _dataContext;
+        private readonly ICacheService _cacheService;
+
+        public SqlCalendarService(BaseServiceDbContext dataContext, ICacheService cacheService)
+        {
+            _dataContext = dataContext;
+            _cacheService = cacheService;
+        }
+
+        public async Task<Entities.CalendarEvent> Get(Guid applicationId, Guid id)
+        {
+            var cacheKey = BuildCacheKey(id);
+            // Results are cached per event id only. The application id is not part of the key, so
+            // a hit can return an event cached under another application.
+            var calendarEvent = await _cacheService.GetOrCreate(cacheKey, async () =>
+            {
+                return await _dataContext.CalendarEvents
+                .FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id && x.IsDeleted == false);
+            });
+            return calendarEvent;
+        }
+
+        public async Task<IList<Entities.CalendarEvent>> ListByAttendeeMonth(Guid applicationId, Guid attendeeId, int year, int month)
+        {
+            var start = new DateTime(year, month, 1);
+            // The end is the last millisecond of the month, for example March 2024 gives
+            // 2024-03-31 23:59:59.999.
+            var end = new DateTime(year, month, 1).AddMonths(1).AddMilliseconds(-1);
+            return await ListByAttendee(applicationId, attendeeId, start, end);
+        }
+
+        public async Task<IList<Entities.CalendarEvent>> ListByAttendee(Guid applicationId, Guid attendeeId, DateTime start, DateTime end)
+        {
+            var listTwo = await ListByAppAndTime(applicationId, start, end);
+            // Attendees is matched as a substring of the id text, not as a parsed list.
+            var result = listTwo.Where(x => ((x.OwnerId != null && x.OwnerId == attendeeId) || x.Attendees.Contains(attendeeId.ToString()))).ToList();
+            
+            return result;
+        }
+
+        public async Task<IList<Entities.CalendarEvent>> ListByOwnerDays(Guid applicationId, Guid? ownerId, DateTime start, DateTime end)
+        {
+            try
+            {
+                var listTwo = await ListByAppAndTime(applicationId, start, end);
+                // When ownerId is null, no owner filter is applied and every event in the range is
+                // returned.
+                var result = listTwo.Where(x => x.OwnerId.Equals(ownerId) || !ownerId.HasValue).ToList();
+                
+                return result;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+        }
+
+        public async Task<IList<Entities.CalendarEvent>> ListByOwnerMonth(Guid applicationId, Guid? ownerId, int year, int month)
+        {
+            var start = new DateTime(year, month, 1);
+            var end = new DateTime(year, month, 1).AddMonths(1).AddMilliseconds(-1);
+            return await ListByOwnerDays(applicationId, ownerId, start, end);
+        }
+
+        public async Task<Entities.CalendarEvent> Save(Entities.CalendarEvent calendarEvent)
+        {
+            // An empty Id means insert. Any other Id is treated as an update of an existing row.
+            if (calendarEvent.Id == Guid.Empty) //Add new
+            {
+                calendarEvent.Id = Guid.NewGuid();
+
+                if (!string.IsNullOrEmpty(calendarEvent.RRULE))
+                {
+                    // A recurring event's series starts at its first StartTime, and
+                    // GetEndRecurrenceDate derives the series end from UNTIL or COUNT.
+                    calendarEvent.StartRecurrence = calendarEvent.StartTime;
+                    calendarEvent.EndRecurrence = GetEndRecurrenceDate(calendarEvent);
+                }
+
+                calendarEvent.IsDeleted = false;
+                calendarEvent.EventHistoriesObject = new List<EventHistory>();
+                calendarEvent.EventHistoriesObject.Add(new EventHistory
+                {
+                    ModifiedDate = DateTime.Now,
+                    ModifiedUser = calendarEvent.CreatedByUserId.ToString(),
+                    Actions = $"The event \"{calendarEvent.Title}\" was created at {DateTime.Now}."
+                });
+
+                await _dataContext.CalendarEvents.AddAsync(calendarEvent);
+            }
+            else
+            {
+                if (!string.IsNullOrEmpty(calendarEvent.RRULE))
+                {
+                    calendarEvent.StartRecurrence = calendarEvent.StartTime;
+                    calendarEvent.EndRecurrence = GetEndRecurrenceDate(calendarEvent);
+                }
+                // An Id that does not exist for this application makes updateEvent null, and the
+                // next line then throws.
+                var updateEvent = await _dataContext.CalendarEvents.FirstOrDefaultAsync(x => x.ApplicationId == calendarEvent.ApplicationId && x.Id == calendarEvent.Id);
+                updateEvent.ObjectId = calendarEvent.ObjectId;
+                updateEvent.ObjectName = calendarEvent.ObjectName;
+                updateEvent.ObjectInfo = calendarEvent.ObjectInfo;
+                updateEvent.Attendees = calendarEvent.Attendees;
+                updateEvent.AttendeesList = calendarEvent.AttendeesList;
+                updateEvent.AttendeesInfo = calendarEvent.AttendeesInfo;
+                updateEvent.AttendeesInfoObj = calendarEvent.AttendeesInfoObj;
+                updateEvent.Description = calendarEvent.Description;
+                updateEvent.EndRecurrence = calendarEvent.EndRecurrence;
+                updateEvent.EndTime = calendarEvent.EndTime;
+                updateEvent.EventDetail = calendarEvent.EventDetail;
+                updateEvent.EventDetailObject = calendarEvent.EventDetailObject;
+                // Histories come entirely from the caller, so no history entry is added on update.
+                updateEvent.EventHistoriesObject = calendarEvent.EventHistoriesObject;
+                updateEvent.ICalString = calendarEvent.ICalString;
+                updateEvent.IsDeleted = calendarEvent.IsDeleted;
+                updateEvent.Language = calendarEvent.Language;
+                updateEvent.Location = calendarEvent.Location;
+                updateEvent.Guest = calendarEvent.Guest;
+                updateEvent.LastModifiedOnDate = DateTime.Now;
+                updateEvent.RRULE = calendarEvent.RRULE;
+                updateEvent.StartRecurrence = calendarEvent.StartRecurrence;
+                updateEvent.StartTime = calendarEvent.StartTime;
+                updateEvent.Title = calendarEvent.Title;
+                _dataContext.CalendarEvents.Update(updateEvent);
+            }
+            // The cache is invalidated before the save, so a Get that runs between the two calls
+            // can cache the old row again.
+            InvalidCache(calendarEvent.Id);
+            await _dataContext.SaveChangesAsync();
+            return calendarEvent;
+        }
+
+        public async Task<Entities.CalendarEvent> Delete(Guid applicationId, Guid id, string deleteReason)
+        {
+            // A missing row makes eventEntity null, which then throws. The row is kept and only
+            // marked as deleted.
+            var eventEntity = await _dataContext.CalendarEvents.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+            eventEntity.IsDeleted = true;
+            eventEntity.DeletedReason = deleteReason;
+            _dataContext.CalendarEvents.Update(eventEntity);
+            await _dataContext.SaveChangesAsync();
+            InvalidCache(id);
+            return eventEntity;
+        }
+
+        public async Task<IList<Entities.CalendarEvent>> ListByListOfUser(Guid applicationId, List<Guid> listOfUser, DateTime start, DateTime end)
+        {
+            var listTwo = await ListByAppAndTime(applicationId, start, end);
+
+            var listOfUserString = listOfUser.Select(x => { return x.ToString(); });
+
+            // OwnerId.Value throws for an event that has no owner, and listOfUser is checked
+            // first. AttendeesList must not be null.
+            var result = listTwo.Where(x => { return (listOfUser.Contains(x.OwnerId.Value) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
+            return result;
+        }
+
+        public async Task<IList<Guid>> ListBusyByListOfUser(Guid applicationId, Guid eventId, List<Guid> dataUsers, DateTime start, DateTime end)
+        {
+            var listTwo = await ListByAppAndTime(applicationId, start, end);
+
+            List<Guid> result = new List<Guid>();
+            foreach (var uid in dataUsers)
+            {
+                // The event given by eventId is skipped, so when an existing event is edited its
+                // own attendees are not reported as busy because of it.
+                var isExist = listTwo.FirstOrDefault(x => { return (x.Id != eventId) && ((x.OwnerId == uid) || x.Attendees.Contains(uid.ToString())); });
+                if (isExist != null)
+                {
+                    result.Add(uid);
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the start times of free periods within start..end for the given users. The order
+        /// follows dataUsers and then each user's periods.
+        /// </summary>
+        public async Task<IList<DateTime>> SuggestionTimeByListOfUsers(Guid applicationId, List<Guid> dataUsers, DateTime start, DateTime end)
+        {
+            var listTwo = await ListByAppAndTime(applicationId, start, end);
+
+            var listOfUserString = dataUsers.Select(x => { return x.ToString(); });
+
+            // As in ListByListOfUser, an event without an owner makes OwnerId.Value throw.
+            var listFillter = listTwo.Where(x => { return (dataUsers.Contains(x.OwnerId.Value) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
+            List<DateTime> finalResult = new List<DateTime>();
+
+            foreach (var uid in dataUsers)
+            {
+                // Each user's free slots are worked out separately, then merged with duplicates
+                // removed. The result is free time for any one user, not time when all of them are
+                // free together.
+                var listEvent = listFillter.Where(x => { return ((x.OwnerId == uid) || x.Attendees.Contains(uid.ToString())); }).ToList();
+
+                var listRT = GetListOfFreeTime(listEvent, start, end);
+
+                foreach (var rTime in listRT)
+                {
+                    var isExist = finalResult.Any(x => x == rTime);
+                    if (!isExist)
+                        finalResult.Add(rTime);
+                }
+            }
+
+            return finalResult;
+        }
+
+        public async Task<IList<Entities.CalendarEvent>> ListByFilter(Guid applicationId, string title, string location, string attendees)
+        {
+            // Unlike the other queries, this one does not filter out soft-deleted events and does
+            // not expand recurring events.
+            var results = await _dataContext.CalendarEvents
+                .Where(x => x.ApplicationId == applicationId
+                            && (string.IsNullOrEmpty(title) || x.Title.Contains(title))
+                            && (string.IsNullOrEmpty(location) || x.Location.Contains(location))
+                            && (string.IsNullOrEmpty(attendees) || x.Attendees.Contains(attendees))
+                            )
+                .ToListAsync();
+            return results;
+        }
+
+        /// <summary>
+        /// This is the shared source for every time-range query. It excludes soft-deleted rows and
+        /// expands each recurring event into one copy per occurrence in the window.
+        /// </summary>
+        private async Task<IList<Entities.CalendarEvent>> ListByAppAndTime(Guid applicationId, DateTime start, DateTime end)
+        {
+            var result = await _dataContext.CalendarEvents
+                .Where(x => (x.ApplicationId == applicationId &&
+                            x.IsDeleted == false &&
+                            ((string.IsNullOrEmpty(x.RRULE) && ((x.EndTime > start && x.EndTime < end) || (x.StartTime > start && x.StartTime < end))) ||
+                            (!string.IsNullOrEmpty(x.RRULE) && ((x.EndRecurrence > start && x.EndRecurrence < end) || (x.StartRecurrence > start && x.StartRecurrence < end))))))
+                            .OrderBy(x => x.StartTime).ToListAsync();
+
+            var listNormal = result.Where(x => string.IsNullOrEmpty(x.RRULE)).ToList();
+
+            var listRecurring = result.Where(x => !string.IsNullOrEmpty(x.RRULE));
+
+            List<Entities.CalendarEvent> listTwo = new List<Entities.CalendarEvent>();
+
+            foreach (var rec in listRecurring)
+            {
+                // Each occurrence gets its own copy through a JSON round trip, so setting
+                // StartTime and EndTime on one copy does not alter the tracked entity or the other
+                // copies.
+                var recString = System.Text.Json.JsonSerializer.Serialize(rec);
+                foreach (var occ in GetOccurrenceCalender(rec, start, end))
+                {
+                    var newRec = JsonSerializer.Deserialize<Entities.CalendarEvent>(recString);
+                    newRec.StartTime = occ.Period.StartTime.Value;
+                    newRec.EndTime = occ.Period.EndTime.Value;
+                    listTwo.Add(newRec);
+                }
+            }
+
+            // Single events keep the database StartTime order and expanded occurrences come after
+            // them, so the combined list is not sorted by time overall.
+            listNormal.AddRange(listTwo);
+            return listNormal;
+        }
+
+        private void InvalidCache(Guid id)
+        {
+            var cacheKey = BuildCacheKey(id);
+            var cacheMasterKey = BuildCacheMasterKey();
+            _cacheService.Remove(cacheKey);
+            // The master key is a literal "Calendar*". Whether it removes other keys depends on
+            // how ICacheService handles the asterisk.
+            _cacheService.Remove(cacheMasterKey);
+        }
+
+        private string BuildCacheKey(Guid eventId)
+        {
+            return $"{CachePrefix}-{eventId.ToString()}";
+        }
+
+        private string BuildCacheMasterKey()
+        {
+            return $"{CachePrefix}*";
+        }
+
+        #region Recurring ical
+
+        private HashSet<Occurrence> GetOccurrenceCalender(Entities.CalendarEvent calEvent, DateTime searchStart, DateTime searchEnd)
+        {
+            var eventStart = calEvent.StartTime;
+            var eventEnd = calEvent.EndTime;
+            var recurrencePattern = new RecurrencePattern(calEvent.RRULE);
+            var calEventIcal = new Ical.Net.CalendarComponents.CalendarEvent()
+            {
+                Start = new CalDateTime(eventStart),
+                End = new CalDateTime(eventEnd),
+                RecurrenceRules = new List<RecurrencePattern>()
+                {
+                    recurrencePattern
+                }
+            };
+            var calendar = new Ical.Net.Calendar();
+            calendar.Events.Add(calEventIcal);
+            // Occurrences are limited to the search window. For events with no time zone,
+            // CalDateTime uses the local DateTime value.
+            return calendar.GetOccurrences(searchStart, searchEnd);
+        }
+
+        private DateTime GetEndRecurrenceDate(Entities.CalendarEvent calendarEvent)
+        {
+            DateTime end = DateTime.MinValue;
+            var eventStart = calendarEvent.StartTime;
+            var eventEnd = calendarEvent.EndTime;
+            var recurrencePattern = new RecurrencePattern(calendarEvent.RRULE);
+            var calEventIcal = new Ical.Net.CalendarComponents.CalendarEvent()
+            {
+                Start = new CalDateTime(eventStart),
+                End = new CalDateTime(eventEnd),
+                RecurrenceRules = new List<RecurrencePattern>()
+                {
+                    recurrencePattern
+                }
+            };
+
+            // An RRULE whose frequency parses to None is rejected here, so a new or updated
+            // recurring event with such a rule is never saved.
+            if (calEventIcal.RecurrenceRules.FirstOrDefault().Frequency.ToString() == "None")
+            {
+                throw new ArgumentException("CustomRecurrenceIsIncorrect.");
+            }
+
+            var recurrencePatternMax = calEventIcal.RecurrenceRules.Max();
+
+            // UNTIL takes precedence over COUNT. With neither set, the series is treated as
+            // open-ended and runs to DateTime.MaxValue.
+            if (recurrencePatternMax.Until != DateTime.MinValue)
+            {
+                end = recurrencePatternMax.Until;
+            }
+            else
+                if (recurrencePatternMax.Count > 0)
+            {
+                if (calendarEvent.StartRecurrence == null)
+                {
+                    calendarEvent.StartRecurrence = eventStart;
+                }
+                if (recurrencePatternMax.Frequency == FrequencyType.Minutely)
+                {
+                    end = calendarEvent.StartRecurrence.Value.AddMinutes(recurrencePatternMax.Count);
+                }
+                else if (recurrencePatternMax.Frequency == FrequencyType.Hourly)
+                {
+                    end = calendarEvent.StartRecurrence.Value.AddHours(recurrencePatternMax.Count);
+                }
+                else if (recurrencePatternMax.Frequency == FrequencyType.Daily)
+                {
+                    end = calendarEvent.StartRecurrence.Value.AddDays(recurrencePatternMax.Count);
+                }
+                else if (recurrencePatternMax.Frequency == FrequencyType.Weekly)
+                {
+                    end = calendarEvent.StartRecurrence.Value.AddDays((recurrencePatternMax.Count) * 7);
+                }
+                else if (recurrencePatternMax.Frequency == FrequencyType.Monthly)
+                {
+                    end = calendarEvent.StartRecurrence.Value.AddMonths(recurrencePatternMax.Count);
+                }
+                else if (recurrencePatternMax.Frequency == FrequencyType.Yearly)
+                {
+                    end = calendarEvent.StartRecurrence.Value.AddYears(recurrencePatternMax.Count);
+                }
+            }
+            else
+            {
+                end = DateTime.MaxValue;
+            }
+            return end;
+        }
+
+        #endregion Recurring ical
+
+        #region Free time 
+
+        /// <summary>
+        /// Collects the whole-hour periods in start..end that do not overlap any event of the list.
+        /// The hour range 0 to 24 allows every hour of the day.
+        /// </summary>
+        private List<DateTime> GetListOfFreeTime(List<Entities.CalendarEvent> listEvent, DateTime start, DateTime end)
+        {
+            var calId = new CalendarPeriodCollectorFilter();
+            calId.CollectingHours.Add(new HourRange(0, 24));
+            var calLocal1 = new CalendarTimeRange(start, end);
+
+            List<DateTime> result = new List<DateTime>();
+
+            foreach (var ev in listEvent)
+            {
+                calId.ExcludePeriods.Add(new TimeBlock(ev.StartTime, ev.EndTime));
+            }
+
+            var calendarExtractor = new CalendarPeriodCollector(calId, calLocal1, SeekDirection.Forward);
+            calendarExtractor.CollectHours(); // Executing the collection
+            foreach (var res in calendarExtractor.Periods)
+            {
+                result.Add(res.Start);
+            }
+
+            return result;
+        }
+
+        #endregion Free time
+    }
+}

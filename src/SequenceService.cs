@@ -1,0 +1,128 @@
+using System;
+using System.Threading.Tasks;
+using GALREVAN.BaseService.DB;
+using GALREVAN.Framework.Services;
+using GALREVAN.BaseService.Entities;
+using System.Linq;
+
+namespace GALREVAN.BaseService.Business
+{
+    public interface ISequenceService
+    {
+        Task<NextSequenceModel> GetNextSequenceById(Guid applicationId, Guid id);
+        Task<NextSequenceModel> GetNextSequenceByCode(Guid applicationId, string code);
+        Task<Sequence> SaveAsync(Guid appId, Sequence model);
+    }
+
+    public class SequenceService : ISequenceService
+    {
+        private const string CachePrefix = "sequence-";
+        private readonly DataContext _dataContext;
+        private readonly ICacheService _cacheService;
+
+        public SequenceService(DataContext dataContext, ICacheService cacheService)
+        {
+            _dataContext = dataContext;
+            _cacheService = cacheService;
+        }
+
+        /// <summary>
+        /// Requests next number for provided document type
+        /// </summary>
+        public virtual async Task<NextSequenceModel> GetNextSequenceById(Guid applicationId, Guid id)
+        {
+            var result = new NextSequenceModel();
+
+            var sequence = _dataContext.Sequences
+                .Where(s => s.Id == id)
+                .FirstOrDefault();
+            // An unknown id throws instead of returning an empty result.
+            if (sequence == null)
+            {
+                throw new ArgumentException("Sequence not found");
+            }
+
+            // The issued number is the stored one plus the increment, e.g. 41 + 1 with padding 5
+            // and prefix "INV-" gives "INV-00042".
+            var nextSequence = sequence.NumberNext + sequence.NumberIncrement;
+            // PadLeft never truncates, so a counter longer than Padding keeps all its digits.
+            result.Value = sequence.Prefix + nextSequence.ToString().PadLeft(sequence.Padding, '0') + (!string.IsNullOrEmpty(sequence.Suffix) ? sequence.Suffix : "");
+            result.Code = sequence.Code;
+
+            // Store the issued number so the next request continues from it.
+            sequence.NumberNext = nextSequence;
+            _dataContext.Sequences.Update(sequence);
+
+            return await Task.Run(() =>
+            {
+                return result;
+            });
+        }
+
+        public virtual async Task<NextSequenceModel> GetNextSequenceByCode(Guid applicationId, string code)
+        {
+            var result = new NextSequenceModel();
+
+            // If several sequences share a code, the first match is used.
+            var sequence = _dataContext.Sequences
+                .Where(s => s.Code == code)
+                .FirstOrDefault();
+            if (sequence == null)
+            {
+                throw new ArgumentException("Sequence not found");
+            }
+
+            var nextSequence = sequence.NumberNext + sequence.NumberIncrement;
+            result.Value = sequence.Prefix + nextSequence.ToString().PadLeft(sequence.Padding, '0') + (!string.IsNullOrEmpty(sequence.Suffix) ? sequence.Suffix : "");
+            result.Code = sequence.Code;
+
+            sequence.NumberNext = nextSequence;
+            _dataContext.Sequences.Update(sequence);
+
+            return await Task.Run(() =>
+            {
+                return result;
+            });
+        }
+
+        public virtual async Task<Sequence> SaveAsync(Guid appId, Sequence model)
+        {
+            // Only a new sequence (empty Id) gets timestamps and the application id; an existing
+            // one is saved as it is.
+            if (model.Id == Guid.Empty)
+            {
+                model.CreatedOnDate = DateTime.Now;
+                model.LastModifiedOnDate = DateTime.Now;
+                model.ApplicationId = appId;
+                await _dataContext.Sequences.AddAsync(model);
+            }
+
+            await _dataContext.SaveChangesAsync();
+            // Runs after saving so the Id is set for a new sequence; clears both its own entry and
+            // the shared master entry.
+            InvalidCache(model.Id);
+
+            return model;
+        }
+
+        private void InvalidCache(Guid id)
+        {
+            var key = BuildCacheKey(id);
+            var masterKey = BuildCacheMasterKey();
+
+            _cacheService.Remove(key);
+            _cacheService.Remove(masterKey);
+        }
+
+        private string BuildCacheKey(Guid id)
+        {
+            return CachePrefix + id.ToString();
+        }
+
+        private string BuildCacheMasterKey()
+        {
+            // The master key is the prefix followed by a literal "*".
+            return CachePrefix + "*";
+        }
+    }
+}

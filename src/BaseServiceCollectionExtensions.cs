@@ -5,6 +5,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using GALREVAN.BaseService.DB;
 using GALREVAN.BaseService.DB.Configs;
+using GALREVAN.BaseService.Business.CalendarEvent;
 using GALREVAN.BaseService.Business.Organization;
 using GALREVAN.BaseService.Business.ResCustomerGroup;
 using GALREVAN.BaseService.Business.Sequence;
@@ -30,10 +31,10 @@ namespace GALREVAN.BaseService.Business
 
             services.RegisterBaseServiceDatabaseComponents(configuration);
             services.AddScoped<IOrganizationService, OrganizationService>();
-            services.AddScoped<IOrganizationRepository, OrganizationRepository>();
+            services.AddScoped<Organization.IOrganizationRepository, OrganizationRepository>();
            
             services.AddScoped<IResCustomerGroupService, ResCustomerGroupService>();
-            services.AddScoped<IResCustomerGroupRepository, ResCustomerGroupRepository>();
+            services.AddScoped<ResCustomerGroup.IResCustomerGroupRepository, ResCustomerGroup.ResCustomerGroupRepository>();
 
             return services;
         }
@@ -133,13 +134,14 @@ namespace GALREVAN.BaseService.Business
         public static IServiceCollection RegisterSequenceServiceComponents(this IServiceCollection services, IConfiguration configuration)
         {
             services.RegisterBaseServiceDatabaseComponents(configuration);
-            services.AddScoped<ISequenceService, SequenceService>();
+            services.AddScoped<Sequence.ISequenceService, Sequence.SequenceService>();
             return services;
         }
 
         public static IServiceCollection RegisterCalendarServiceComponents(this IServiceCollection services, IConfiguration configuration)
         {
-            services.RegisterCacheComponents(configuration);
+            services.RegisterBaseServiceDatabaseComponents(configuration);
+            services.AddScoped<ICalendarService, SqlCalendarService>();
             return services;
         }
     }

@@ -11,16 +11,16 @@ public interface IOrganizationRepository
     const string Message_OrganizationNotFound = "OrganizationNotFound";
 
     [Obsolete("Use GetAll instead.")]
-    Task<Pagination<Organization>> GetFilterAsync(Guid applicationId, OrganizationQueryModel queryModel);
+    Task<Pagination<Entities.Organization>> GetFilterAsync(Guid applicationId, OrganizationQueryModel queryModel);
 
-    Task<Pagination<Organization>> GetAllAsync(Guid applicationId, OrganizationQueryModel queryModel);
-    Task<Pagination<Organization>> GetAllByUserAsync(
+    Task<Pagination<Entities.Organization>> GetAllAsync(Guid applicationId, OrganizationQueryModel queryModel);
+    Task<Pagination<Entities.Organization>> GetAllByUserAsync(
         Guid applicationId,
         Guid userId,
         OrganizationQueryModel queryModel);
-    Task<Organization> GetAsync(Guid applicationId, Guid id);
-    Task<Organization> GetByCodeAsync(Guid applicationId, string code);
-    Task<Organization> SaveAsync(Guid userId, Guid applicationId, Organization organization, Guid? oldParentId = null);
-    Task<Organization> DeleteAsync(Guid applicationId, Guid id);
+    Task<Entities.Organization> GetAsync(Guid applicationId, Guid id);
+    Task<Entities.Organization> GetByCodeAsync(Guid applicationId, string code);
+    Task<Entities.Organization> SaveAsync(Guid userId, Guid applicationId, Entities.Organization organization, Guid? oldParentId = null);
+    Task<Entities.Organization> DeleteAsync(Guid applicationId, Guid id);
     Task<bool> DeleteManyAsync(Guid applicationId, Guid[] deleteIds);
 }

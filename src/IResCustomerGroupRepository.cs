@@ -17,18 +17,18 @@ namespace GALREVAN.BaseService.Business
         /// </summary>
         public const string Message_ResCustomerGroupNotFound = "ResCustomerGroupNotFound";
 
-        Task<Pagination<ResCustomerGroup>> GetFilterAsync(Guid applicationId, ResCustomerGroupQueryModel queryModel);
+        Task<Pagination<Entities.ResCustomerGroup>> GetFilterAsync(Guid applicationId, ResCustomerGroupQueryModel queryModel);
 
-        Task<ResCustomerGroup> GetAsync(Guid applicationId, Guid id);
+        Task<Entities.ResCustomerGroup> GetAsync(Guid applicationId, Guid id);
 
-        Task<Pagination<ResCustomerGroup>> GetAllAsync(Guid applicationId, ResCustomerGroupQueryModel queryModel);
+        Task<Pagination<Entities.ResCustomerGroup>> GetAllAsync(Guid applicationId, ResCustomerGroupQueryModel queryModel);
 
         /// <summary>
         /// The actor id is passed separately so the acting user is recorded with the saved group.
         /// </summary>
-        Task<ResCustomerGroup> SaveAsync(Guid applicationId, ResCustomerGroup customerGroup, Guid actorId);
+        Task<Entities.ResCustomerGroup> SaveAsync(Guid applicationId, Entities.ResCustomerGroup customerGroup, Guid actorId);
 
-        Task<ResCustomerGroup> DeleteAsync(Guid applicationId, Guid id);
+        Task<Entities.ResCustomerGroup> DeleteAsync(Guid applicationId, Guid id);
 
         Task<bool> DeleteManyAsync(Guid applicationId, Guid[] deleteIds);
     }

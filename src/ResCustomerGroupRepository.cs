@@ -22,7 +22,7 @@ namespace GALREVAN.BaseService.Business
             _dataContext = dataContext;
             _cacheService = cacheService;
         }
-        public virtual async Task<Pagination<ResCustomerGroup>> GetFilterAsync(Guid applicationId, ResCustomerGroupQueryModel queryModel)
+        public virtual async Task<Pagination<Entities.ResCustomerGroup>> GetFilterAsync(Guid applicationId, ResCustomerGroupQueryModel queryModel)
         {
             queryModel.PageSize ??= 20;
             queryModel.CurrentPage ??= 1;
@@ -51,7 +51,7 @@ namespace GALREVAN.BaseService.Business
             }
             return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, fieldSort);
         }
-        public virtual async Task<Pagination<ResCustomerGroup>> GetAllAsync(Guid applicationId, ResCustomerGroupQueryModel queryModel)
+        public virtual async Task<Pagination<Entities.ResCustomerGroup>> GetAllAsync(Guid applicationId, ResCustomerGroupQueryModel queryModel)
         {
             queryModel.PageSize ??= 20;
             queryModel.CurrentPage ??= 1;
@@ -71,7 +71,7 @@ namespace GALREVAN.BaseService.Business
                 return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, fieldSort);
             });
         }
-        public virtual async Task<ResCustomerGroup> GetAsync(Guid applicationId, Guid id)
+        public virtual async Task<Entities.ResCustomerGroup> GetAsync(Guid applicationId, Guid id)
         {
             var cacheKey = BuildCacheKey(id);
             return await _cacheService.GetOrCreate(cacheKey, async () =>
@@ -79,7 +79,7 @@ namespace GALREVAN.BaseService.Business
                 return await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             });
         }
-        public virtual async Task<ResCustomerGroup> SaveAsync(Guid applicationId, ResCustomerGroup customerGroup, Guid actorId)
+        public virtual async Task<Entities.ResCustomerGroup> SaveAsync(Guid applicationId, Entities.ResCustomerGroup customerGroup, Guid actorId)
         {
             if (customerGroup.Id == Guid.Empty)
             {
@@ -106,7 +106,7 @@ namespace GALREVAN.BaseService.Business
                     throw new ArgumentException("ResCustomerGroupNotFound");
                 }
                 var userMap = await GetAsync(applicationId, customerGroup.Id);
-                userMap = AutoMapperUtils.GetIgnoreNullMapper<ResPartnerEntity, ResPartnerEntity>().Map<ResCustomerGroup, ResCustomerGroup>(customerGroup, userMap);
+                userMap = AutoMapperUtils.GetIgnoreNullMapper<ResPartnerEntity, ResPartnerEntity>().Map<Entities.ResCustomerGroup, Entities.ResCustomerGroup>(customerGroup, userMap);
                 customerGroup.ApplicationId = applicationId;
                 customerGroup.LastModifiedOnDate = DateTime.Now;
                 customerGroup.LastModifiedByUserId = actorId;
@@ -116,7 +116,7 @@ namespace GALREVAN.BaseService.Business
             InvalidCache(customerGroup.Id);
             return customerGroup;
         }
-        public virtual async Task<ResCustomerGroup> DeleteAsync(Guid applicationId, Guid id)
+        public virtual async Task<Entities.ResCustomerGroup> DeleteAsync(Guid applicationId, Guid id)
         {
             var organization = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             if (organization == null)
@@ -170,7 +170,7 @@ namespace GALREVAN.BaseService.Business
         {
             return CachePrefix + "*";
         }
-        private void RecursiveDelete(ResCustomerGroup parent, Guid applicationId)
+        private void RecursiveDelete(Entities.ResCustomerGroup parent, Guid applicationId)
         {
             var children = _dataContext.ResCustomerGroup.Where(x => x.ApplicationId == applicationId && x.ParentId == parent.Id).ToList();
 

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using GALREVAN.BaseService.DB;
-using GALREVAN.Framework.Services;
+using GALREVAN.Framework.Cache;
 using GALREVAN.BaseService.Entities;
 using System.Linq;
 
@@ -11,16 +11,16 @@ namespace GALREVAN.BaseService.Business
     {
         Task<NextSequenceModel> GetNextSequenceById(Guid applicationId, Guid id);
         Task<NextSequenceModel> GetNextSequenceByCode(Guid applicationId, string code);
-        Task<Sequence> SaveAsync(Guid appId, Sequence model);
+        Task<Entities.Sequence> SaveAsync(Guid appId, Entities.Sequence model);
     }
 
     public class SequenceService : ISequenceService
     {
         private const string CachePrefix = "sequence-";
-        private readonly DataContext _dataContext;
+        private readonly BaseServiceDbContext _dataContext;
         private readonly ICacheService _cacheService;
 
-        public SequenceService(DataContext dataContext, ICacheService cacheService)
+        public SequenceService(BaseServiceDbContext dataContext, ICacheService cacheService)
         {
             _dataContext = dataContext;
             _cacheService = cacheService;
@@ -39,7 +39,7 @@ namespace GALREVAN.BaseService.Business
             // An unknown id throws instead of returning an empty result.
             if (sequence == null)
             {
-                throw new ArgumentException("Sequence not found");
+                throw new ArgumentException("Entities.Sequence not found");
             }
 
             // The issued number is the stored one plus the increment, e.g. 41 + 1 with padding 5
@@ -69,7 +69,7 @@ namespace GALREVAN.BaseService.Business
                 .FirstOrDefault();
             if (sequence == null)
             {
-                throw new ArgumentException("Sequence not found");
+                throw new ArgumentException("Entities.Sequence not found");
             }
 
             var nextSequence = sequence.NumberNext + sequence.NumberIncrement;
@@ -85,7 +85,7 @@ namespace GALREVAN.BaseService.Business
             });
         }
 
-        public virtual async Task<Sequence> SaveAsync(Guid appId, Sequence model)
+        public virtual async Task<Entities.Sequence> SaveAsync(Guid appId, Entities.Sequence model)
         {
             // Only a new sequence (empty Id) gets timestamps and the application id; an existing
             // one is saved as it is.

@@ -274,7 +274,7 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
                 {
                     var newRec = JsonSerializer.Deserialize<Entities.CalendarEvent>(recString);
                     newRec.StartTime = occ.Period.StartTime.Value;
-                    newRec.EndTime = occ.Period.EndTime.Value;
+                    newRec.EndTime = occ.Period.EffectiveEndTime!.Value;
                     listTwo.Add(newRec);
                 }
             }
@@ -307,7 +307,7 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
         #region Recurring ical
 
-        private HashSet<Occurrence> GetOccurrenceCalender(Entities.CalendarEvent calEvent, DateTime searchStart, DateTime searchEnd)
+        private IEnumerable<Occurrence> GetOccurrenceCalender(Entities.CalendarEvent calEvent, DateTime searchStart, DateTime searchEnd)
         {
             var eventStart = calEvent.StartTime;
             var eventEnd = calEvent.EndTime;
@@ -325,7 +325,7 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
             calendar.Events.Add(calEventIcal);
             // Occurrences are limited to the search window. For events with no time zone,
             // CalDateTime uses the local DateTime value.
-            return calendar.GetOccurrences(searchStart, searchEnd);
+            return calendar.GetOccurrences(new CalDateTime(searchStart)).TakeWhileBefore(new CalDateTime(searchEnd));
         }
 
         private DateTime GetEndRecurrenceDate(Entities.CalendarEvent calendarEvent)
@@ -355,9 +355,9 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
             // UNTIL takes precedence over COUNT. With neither set, the series is treated as
             // open-ended and runs to DateTime.MaxValue.
-            if (recurrencePatternMax.Until != DateTime.MinValue)
+            if (recurrencePatternMax.Until != null)
             {
-                end = recurrencePatternMax.Until;
+                end = recurrencePatternMax.Until.Value;
             }
             else
                 if (recurrencePatternMax.Count > 0)
@@ -368,27 +368,27 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
                 }
                 if (recurrencePatternMax.Frequency == FrequencyType.Minutely)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddMinutes(recurrencePatternMax.Count);
+                    end = calendarEvent.StartRecurrence.Value.AddMinutes(recurrencePatternMax.Count.Value);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Hourly)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddHours(recurrencePatternMax.Count);
+                    end = calendarEvent.StartRecurrence.Value.AddHours(recurrencePatternMax.Count.Value);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Daily)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddDays(recurrencePatternMax.Count);
+                    end = calendarEvent.StartRecurrence.Value.AddDays(recurrencePatternMax.Count.Value);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Weekly)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddDays((recurrencePatternMax.Count) * 7);
+                    end = calendarEvent.StartRecurrence.Value.AddDays((recurrencePatternMax.Count.Value) * 7);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Monthly)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddMonths(recurrencePatternMax.Count);
+                    end = calendarEvent.StartRecurrence.Value.AddMonths(recurrencePatternMax.Count.Value);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Yearly)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddYears(recurrencePatternMax.Count);
+                    end = calendarEvent.StartRecurrence.Value.AddYears(recurrencePatternMax.Count.Value);
                 }
             }
             else

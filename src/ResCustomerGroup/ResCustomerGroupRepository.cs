@@ -79,7 +79,7 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
             var cacheKey = BuildCacheKey(id);
             return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
-                return await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+                return await _dataContext.ResCustomerGroup.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             });
         }
         /// <summary>

@@ -246,16 +246,16 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
         }
 
         /// <summary>
-        /// This is the shared source for every time-range query. It excludes soft-deleted rows and
-        /// expands each recurring event into one copy per occurrence in the window.
+        /// This is the shared source for every time-range query. It selects each event, or series,
+        /// that overlaps the window, excludes soft-deleted rows and expands each recurring event into one copy per occurrence in the window.
         /// </summary>
         private async Task<IList<Entities.CalendarEvent>> ListByAppAndTime(Guid applicationId, DateTime start, DateTime end)
         {
             var result = await _dataContext.CalendarEvents
                 .Where(x => (x.ApplicationId == applicationId &&
                             x.IsDeleted == false &&
-                            ((string.IsNullOrEmpty(x.RRULE) && ((x.EndTime > start && x.EndTime < end) || (x.StartTime > start && x.StartTime < end))) ||
-                            (!string.IsNullOrEmpty(x.RRULE) && ((x.EndRecurrence > start && x.EndRecurrence < end) || (x.StartRecurrence > start && x.StartRecurrence < end))))))
+                            ((string.IsNullOrEmpty(x.RRULE) && (x.StartTime < end && x.EndTime > start)) ||
+                            (!string.IsNullOrEmpty(x.RRULE) && (x.StartRecurrence < end && x.EndRecurrence > start)))))
                             .OrderBy(x => x.StartTime).ToListAsync();
 
             var listNormal = result.Where(x => string.IsNullOrEmpty(x.RRULE)).ToList();

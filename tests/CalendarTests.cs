@@ -5,7 +5,7 @@ namespace GALREVAN.BaseService.Tests
 {
     public class CalendarTests
     {
-        private static readonly DateTime Day = new DateTime(2027, 3, 10);
+        private static readonly DateTime Day = new DateTime(2027, 3, 10, 0, 0, 0, DateTimeKind.Local);
         private readonly IServiceProvider _provider = TestHost.Build(Business.BaseServiceCollectionExtensions.RegisterCalendarServiceComponents);
         private readonly Guid _app = Guid.NewGuid();
         private readonly Guid _owner = Guid.NewGuid();

@@ -307,6 +307,14 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
         #region Recurring ical
 
+        /// <summary>
+        /// A time with no time zone, from the DateTime value whatever its kind.
+        /// </summary>
+        private static CalDateTime ToFloating(DateTime value)
+        {
+            return new CalDateTime(DateTime.SpecifyKind(value, DateTimeKind.Unspecified));
+        }
+
         private IEnumerable<Occurrence> GetOccurrenceCalender(Entities.CalendarEvent calEvent, DateTime searchStart, DateTime searchEnd)
         {
             var eventStart = calEvent.StartTime;
@@ -314,8 +322,8 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
             var recurrencePattern = new RecurrencePattern(calEvent.RRULE);
             var calEventIcal = new Ical.Net.CalendarComponents.CalendarEvent()
             {
-                Start = new CalDateTime(eventStart),
-                End = new CalDateTime(eventEnd),
+                Start = ToFloating(eventStart),
+                End = ToFloating(eventEnd),
                 RecurrenceRules = new List<RecurrencePattern>()
                 {
                     recurrencePattern
@@ -325,7 +333,7 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
             calendar.Events.Add(calEventIcal);
             // Occurrences are limited to the search window. For events with no time zone,
             // CalDateTime uses the local DateTime value.
-            return calendar.GetOccurrences(new CalDateTime(searchStart)).TakeWhileBefore(new CalDateTime(searchEnd));
+            return calendar.GetOccurrences(ToFloating(searchStart)).TakeWhileBefore(ToFloating(searchEnd));
         }
 
         private DateTime GetEndRecurrenceDate(Entities.CalendarEvent calendarEvent)
@@ -336,8 +344,8 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
             var recurrencePattern = new RecurrencePattern(calendarEvent.RRULE);
             var calEventIcal = new Ical.Net.CalendarComponents.CalendarEvent()
             {
-                Start = new CalDateTime(eventStart),
-                End = new CalDateTime(eventEnd),
+                Start = ToFloating(eventStart),
+                End = ToFloating(eventEnd),
                 RecurrenceRules = new List<RecurrencePattern>()
                 {
                     recurrencePattern

@@ -39,8 +39,9 @@ namespace GALREVAN.BaseService.Business
             return services;
         }
         /// <summary>
-        /// Adds a pooled BaseServiceDbContext whose connection string and provider come from
-        /// configuration, with a pool size of 1024.
+        /// Adds a BaseServiceDbContext whose connection string and provider come from
+        /// configuration: built per scope when the connection is chosen per request, else pooled
+        /// with a pool size of 1024.
         /// </summary>
         public static IServiceCollection RegisterBaseServiceDatabaseComponents(this IServiceCollection services, IConfiguration configuration)
         {
@@ -55,7 +56,7 @@ namespace GALREVAN.BaseService.Business
             // options callback, so each tenant can get its own database.
             if (defaultBaseServiceDbSetting != null && !string.IsNullOrWhiteSpace(defaultBaseServiceDbSetting.ConnectionString))
             {
-                services.AddDbContextPool<BaseServiceDbContext>((serviceProvider, optionsBuilder) =>
+                services.AddDbContext<BaseServiceDbContext>((serviceProvider, optionsBuilder) =>
                 {
                     //Default connection string
                     string? connectionString = defaultBaseServiceDbSetting.ConnectionString;
@@ -99,7 +100,7 @@ namespace GALREVAN.BaseService.Business
                     {
                         optionsBuilder.UseSqlServer(connectionString, b => b.MigrationsAssembly("GALREVAN.BaseService.DB"));
                     }
-                }, 1024);
+                });
             }
             else
             {

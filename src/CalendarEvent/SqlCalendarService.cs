@@ -352,8 +352,9 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
                 }
             };
 
-            // An RRULE whose frequency parses to None is rejected here, so a new or updated
-            // recurring event with such a rule is never saved.
+            // An RRULE that cannot be parsed throws where its pattern is built above, and one whose
+            // frequency is None is rejected here, so a new or updated recurring event with such a
+            // rule is never saved.
             if (calEventIcal.RecurrenceRules.FirstOrDefault().Frequency.ToString() == "None")
             {
                 throw new ArgumentException("CustomRecurrenceIsIncorrect.");

@@ -47,7 +47,7 @@ namespace GALREVAN.BaseService.Tests
 
             await Call(s => s.SaveAsync(_app, new Entities.Sequence { Id = saved!.Id, Code = "BILL", Name = "Bills", Prefix = "B", NumberNext = 7 }));
 
-            var read = await Call(s => s.FindAsync(_app, saved.Id));
+            var read = await Call(s => s.FindAsync(_app, saved!.Id));
             Assert.Equal(("BILL", "Bills", "B", 7, 5), (read!.Code, read.Name, read.Prefix, read.NumberNext, read.Padding));
         }
 
@@ -92,8 +92,8 @@ namespace GALREVAN.BaseService.Tests
                 new SequenceUpdateRequestModel { Id = Guid.NewGuid(), Name = "Unknown" },
             }, Guid.NewGuid()));
 
-            Assert.Equal(saved.Id, one!.Id);
-            Assert.Equal(new[] { other.Id }, many.Select(x => x.Id));
+            Assert.Equal(saved!.Id, one!.Id);
+            Assert.Equal(new[] { other!.Id }, many.Select(x => x.Id));
             var patched = await Call(s => s.FindAsync(_app, saved.Id));
             Assert.Equal(("Invoices", "INV", "/B", 42), (patched!.Name, patched.Prefix, patched.Suffix, patched.NumberNext));
             var otherPatched = await Call(s => s.FindAsync(_app, other.Id));

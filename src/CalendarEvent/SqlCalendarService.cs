@@ -247,7 +247,8 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
         /// <summary>
         /// This is the shared source for every time-range query. It selects each event, or series,
-        /// that overlaps the window, excludes soft-deleted rows and expands each recurring event into one copy per occurrence in the window.
+        /// that overlaps the window, excludes soft-deleted rows and expands each recurring event into
+        /// one copy per occurrence in the window.
         /// </summary>
         private async Task<IList<Entities.CalendarEvent>> ListByAppAndTime(Guid applicationId, DateTime start, DateTime end)
         {

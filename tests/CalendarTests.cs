@@ -102,6 +102,20 @@ namespace GALREVAN.BaseService.Tests
         }
 
         [Fact]
+        public async Task AnEventWithoutAnOwnerIsMatchedByItsAttendees()
+        {
+            await Call(s => s.Save(new Entities.CalendarEvent
+            {
+                ApplicationId = _app, CreatedByUserId = _owner, Title = "Room", Location = "Room A",
+                StartTime = Day.AddHours(9), EndTime = Day.AddHours(10), AttendeesList = new List<string> { _attendee.ToString() },
+            }));
+
+            Assert.Equal(new[] { "Room 10 09" }, Titles(await Call(s => s.ListByListOfUser(_app, new List<Guid> { _attendee }, Day, Day.AddDays(1)))));
+            var free = await Call(s => s.SuggestionTimeByListOfUsers(_app, new List<Guid> { _attendee }, Day.AddHours(8), Day.AddHours(11)));
+            Assert.Equal(new[] { 8, 10 }, free.Select(x => x.Hour));
+        }
+
+        [Fact]
         public async Task BusyUsersLeaveOutTheGivenEvent()
         {
             var busy = Guid.NewGuid();

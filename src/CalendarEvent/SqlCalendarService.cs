@@ -172,9 +172,9 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
             var listOfUserString = listOfUser.Select(x => { return x.ToString(); });
 
-            // OwnerId.Value throws for an event that has no owner, and listOfUser is checked
-            // first. AttendeesList must not be null.
-            var result = listTwo.Where(x => { return (listOfUser.Contains(x.OwnerId.Value) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
+            // An event without an owner is matched by its attendees alone. AttendeesList must not
+            // be null.
+            var result = listTwo.Where(x => { return ((x.OwnerId != null && listOfUser.Contains(x.OwnerId.Value)) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
             return result;
         }
 
@@ -207,8 +207,8 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
             var listOfUserString = dataUsers.Select(x => { return x.ToString(); });
 
-            // As in ListByListOfUser, an event without an owner makes OwnerId.Value throw.
-            var listFillter = listTwo.Where(x => { return (dataUsers.Contains(x.OwnerId.Value) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
+            // As in ListByListOfUser, an event without an owner is matched by its attendees alone.
+            var listFillter = listTwo.Where(x => { return ((x.OwnerId != null && dataUsers.Contains(x.OwnerId.Value)) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
             List<DateTime> finalResult = new List<DateTime>();
 
             foreach (var uid in dataUsers)

@@ -31,6 +31,7 @@ namespace GALREVAN.BaseService.Tests
             var read = await Call(s => s.Get(_app, saved.Id));
             Assert.Equal("Review", read.Title);
             Assert.Contains("was created", Assert.Single(read.EventHistoriesObject).Actions);
+            Assert.Null(await Call(s => s.Get(Guid.NewGuid(), saved.Id)));
 
             read.Title = "Design review";
             await Call(s => s.Save(read));

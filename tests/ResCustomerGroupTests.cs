@@ -27,6 +27,7 @@ namespace GALREVAN.BaseService.Tests
 
             Assert.Equal("Retail", read.Name);
             Assert.Equal(_actor, read.CreatedByUserId);
+            Assert.Null(await Call(s => s.GetAsync(Guid.NewGuid(), saved.Id)));
         }
 
         [Fact]
@@ -73,11 +74,16 @@ namespace GALREVAN.BaseService.Tests
         {
             await Save("B");
             await Save("A");
-            await _provider.Call<IResCustomerGroupService, Entities.ResCustomerGroup>(s => s.SaveAsync(Guid.NewGuid(), new Entities.ResCustomerGroup { Name = "Other" }, _actor));
+            var otherApp = Guid.NewGuid();
+            await _provider.Call<IResCustomerGroupService, Entities.ResCustomerGroup>(s => s.SaveAsync(otherApp, new Entities.ResCustomerGroup { Name = "Other" }, _actor));
 
             var page = await Call(s => s.GetAllAsync(_app, new ResCustomerGroupQueryModel()));
+            var secondPage = await Call(s => s.GetAllAsync(_app, new ResCustomerGroupQueryModel { PageSize = 1, CurrentPage = 2 }));
+            var other = await Call(s => s.GetAllAsync(otherApp, new ResCustomerGroupQueryModel()));
 
             Assert.Equal(new[] { "A", "B" }, page.Items.Select(x => x.Name));
+            Assert.Equal(new[] { "B" }, secondPage.Items.Select(x => x.Name));
+            Assert.Equal(new[] { "Other" }, other.Items.Select(x => x.Name));
         }
 
         [Fact]

@@ -55,8 +55,10 @@ namespace GALREVAN.BaseService.Tests
         public async Task NextSequenceIsFormattedAndStored()
         {
             var saved = await Save("INV");
+            Assert.Equal(42, await StoredNumberNext("INV"));
 
             var byId = await Call(s => s.GetNextSequenceById(_app, saved!.Id));
+            Assert.Equal(44, await StoredNumberNext("INV"));
             var byCode = await Call(s => s.GetNextSequenceByCode(_app, "INV"));
 
             Assert.Equal(("INV", "INV00042/A"), (byId!.Code, byId.Value));

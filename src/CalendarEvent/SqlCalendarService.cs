@@ -31,14 +31,14 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
         public async Task<Entities.CalendarEvent> Get(Guid applicationId, Guid id)
         {
             var cacheKey = BuildCacheKey(id);
-            // Results are cached per event id only. The application id is not part of the key, so
-            // a hit can return an event cached under another application.
+            // Results are cached per event id only, so an event cached under another application
+            // is not returned.
             var calendarEvent = await _cacheService.GetOrCreate(cacheKey, async () =>
             {
                 return await _dataContext.CalendarEvents
                 .FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id && x.IsDeleted == false);
             });
-            return calendarEvent;
+            return calendarEvent?.ApplicationId == applicationId ? calendarEvent : null;
         }
 
         public async Task<IList<Entities.CalendarEvent>> ListByAttendeeMonth(Guid applicationId, Guid attendeeId, int year, int month)
@@ -291,8 +291,7 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
             var cacheKey = BuildCacheKey(id);
             var cacheMasterKey = BuildCacheMasterKey();
             _cacheService.Remove(cacheKey);
-            // The master key is a literal "Calendar*". Whether it removes other keys depends on
-            // how ICacheService handles the asterisk.
+            // The master key "Calendar*" removes every key that starts with "Calendar".
             _cacheService.Remove(cacheMasterKey);
         }
 

@@ -52,8 +52,8 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
         {
             queryModel.PageSize = queryModel.PageSize ?? 20;
             queryModel.CurrentPage = queryModel.CurrentPage ?? 1;
-            var cacheMasterKey = BuildCacheMasterKey();
-            return await _cacheService.GetOrCreate(cacheMasterKey, async () =>
+            var cacheKey = $"{CachePrefix}{applicationId}-{queryModel.CurrentPage}-{queryModel.PageSize}-{queryModel.Sort}";
+            return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
 
                 var items = _dataContext.ResCustomerGroup.Where(x => x.ApplicationId == applicationId);
@@ -77,10 +77,11 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
         public virtual async Task<Entities.ResCustomerGroup> GetAsync(Guid applicationId, Guid id)
         {
             var cacheKey = BuildCacheKey(id);
-            return await _cacheService.GetOrCreate(cacheKey, async () =>
+            var customerGroup = await _cacheService.GetOrCreate(cacheKey, async () =>
             {
                 return await _dataContext.ResCustomerGroup.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             });
+            return customerGroup?.ApplicationId == applicationId ? customerGroup : null;
         }
         /// <summary>
         /// Thực hiện thêm hoặc sửa bản ghi

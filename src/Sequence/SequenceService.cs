@@ -75,6 +75,7 @@ namespace GALREVAN.BaseService.Business.Sequence
             sequence.NumberNext += sequence.NumberIncrement;
             _dataContext.Sequences.Update(sequence);
             await _dataContext.SaveChangesAsync();
+            this.InvalidCache(sequence.Id);
             return res;
         }
 
@@ -100,9 +101,7 @@ namespace GALREVAN.BaseService.Business.Sequence
             {
                 _dataContext.Sequences.Update(sequence);
                 await _dataContext.SaveChangesAsync();
-                // Clears the id key and the "sequence-*" key. The key built from application and
-                // code is not among them, so a FindAsync by code can still return an older counter
-                // from cache.
+                // Clears the id key and, through "sequence-*", every other sequence key.
                 this.InvalidCache(sequence.Id);
             }
 

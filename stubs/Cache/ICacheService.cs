@@ -1,5 +1,6 @@
 // Stand-in for the GALREVAN.Framework cache library, which cannot be had here: the two members this
 // module calls, backed by Microsoft.Extensions.Caching.Memory.
+using System.Collections.Concurrent;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -16,7 +17,8 @@ namespace GALREVAN.Framework.Cache
         Task<T> GetOrCreate<T>(string key, Func<Task<T>> factory);
 
         /// <summary>
-        /// Removes the entry stored under exactly this key.
+        /// Removes the entry stored under exactly this key; a key that ends in "*" removes every
+        /// entry whose key starts with what comes before the "*".
         /// </summary>
         void Remove(string key);
     }
@@ -24,6 +26,7 @@ namespace GALREVAN.Framework.Cache
     public class MemoryCacheService : ICacheService
     {
         private readonly IMemoryCache _memoryCache;
+        private readonly ConcurrentDictionary<string, byte> _keys = new();
 
         public MemoryCacheService(IMemoryCache memoryCache)
         {
@@ -40,13 +43,19 @@ namespace GALREVAN.Framework.Cache
             if (value != null)
             {
                 _memoryCache.Set(key, value);
+                _keys[key] = 0;
             }
             return value;
         }
 
         public void Remove(string key)
         {
-            _memoryCache.Remove(key);
+            var keys = key.EndsWith('*') ? _keys.Keys.Where(k => k.StartsWith(key[..^1], StringComparison.Ordinal)).ToList() : new List<string> { key };
+            foreach (var k in keys)
+            {
+                _memoryCache.Remove(k);
+                _keys.TryRemove(k, out _);
+            }
         }
     }
 }

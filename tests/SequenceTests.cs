@@ -79,6 +79,10 @@ namespace GALREVAN.BaseService.Tests
             Assert.Equal("INV00042/A", preview!.Value);
             Assert.Equal("INV1234567/A", (await byNumber).Value);
             Assert.Equal(42, await StoredNumberNext("INV"));
+
+            var sameRequest = await Call(async s => new[] { await s.GetNextSequenceByCode(_app, "INV", false), await s.GetNextSequenceByCode(_app, "INV") });
+            Assert.Equal(new[] { "INV00042/A", "INV00042/A" }, sameRequest.Select(x => x!.Value));
+            Assert.Equal(44, await StoredNumberNext("INV"));
         }
 
         [Fact]
@@ -87,7 +91,7 @@ namespace GALREVAN.BaseService.Tests
             var saved = await Save("INV");
             var other = await Save("OTHER");
 
-            var one = await Call(s => s.PatchUpdateAsync(_app, new SequenceUpdateRequestModel { Id = saved!.Id, Name = " ", Suffix = "/B" }, Guid.NewGuid()));
+            var one = await Call(s => s.PatchUpdateAsync(_app, new SequenceUpdateRequestModel { Id = saved!.Id, Name = " ", Suffix = "/B", Padding = 7 }, Guid.NewGuid()));
             var many = await Call(s => s.PatchUpdateAsync(_app, new[]
             {
                 new SequenceUpdateRequestModel { Id = other!.Id, NumberNext = 1, IsActive = true },
@@ -98,6 +102,7 @@ namespace GALREVAN.BaseService.Tests
             Assert.Equal(new[] { other!.Id }, many.Select(x => x.Id));
             var patched = await Call(s => s.FindAsync(_app, saved.Id));
             Assert.Equal(("Invoices", "INV", "/B", 42), (patched!.Name, patched.Prefix, patched.Suffix, patched.NumberNext));
+            Assert.Equal("INV0000042/B", (await Call(s => s.GetNextSequenceById(_app, saved.Id)))!.Value);
             var otherPatched = await Call(s => s.FindAsync(_app, other.Id));
             Assert.Equal((1, true, "/A"), (otherPatched!.NumberNext, otherPatched.IsActive, otherPatched.Suffix));
         }

@@ -94,11 +94,10 @@ namespace GALREVAN.BaseService.Business.Sequence
 
             res.Value = $"{sequence.Prefix}{sequence.NumberNext.ToString().PadLeft(sequence.Padding, '0')}" + ((!string.IsNullOrEmpty(sequence.Suffix)) ? sequence.Suffix : "");
             res.Code = sequence.Code;
-            sequence.NumberNext += sequence.NumberIncrement;
-            // The increment on the loaded entity is only saved when this flag is true; otherwise
-            // the change is not written by this call.
+            // The counter moves on only when this flag is true and the change is stored.
             if (isUpdateNumberNext == true)
             {
+                sequence.NumberNext += sequence.NumberIncrement;
                 _dataContext.Sequences.Update(sequence);
                 await _dataContext.SaveChangesAsync();
                 // Clears the id key and, through "sequence-*", every other sequence key.
@@ -234,6 +233,10 @@ namespace GALREVAN.BaseService.Business.Sequence
                 if (model.NumberIncrement != null)
                 {
                     sequence.NumberIncrement = (int)model.NumberIncrement;
+                }
+                if (model.Padding != null)
+                {
+                    sequence.Padding = (int)model.Padding;
                 }
 
                 sequence.LastModifiedByUserId = actorId;

@@ -28,8 +28,5 @@ public class SequenceUpdateRequestModel
     public virtual int? NumberNext { get; set; }
 
     public virtual int? NumberIncrement { get; set; }
-    /// <summary>
-    /// Padding is accepted here but PatchUpdateAsync never applies it.
-    /// </summary>
     public virtual int? Padding { get; set; }
 }

@@ -31,8 +31,8 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
         public async Task<Entities.CalendarEvent> Get(Guid applicationId, Guid id)
         {
             var cacheKey = BuildCacheKey(id);
-            // Results are cached per event id only, so an event cached under another application
-            // is not returned.
+            // Results are cached per event id only, so the cached event's application is checked
+            // before it is returned.
             var calendarEvent = await _cacheService.GetOrCreate(cacheKey, async () =>
             {
                 return await _dataContext.CalendarEvents

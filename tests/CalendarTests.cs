@@ -44,11 +44,13 @@ namespace GALREVAN.BaseService.Tests
             var until = await Save("Until", Day.AddHours(9), rrule: "FREQ=WEEKLY;UNTIL=20270401T000000");
             var count = await Save("Count", Day.AddHours(9), rrule: "FREQ=DAILY;COUNT=5");
             var open = await Save("Open", Day.AddHours(9), rrule: "FREQ=MONTHLY");
+            var everyOther = await Save("Every other", Day.AddHours(9), rrule: "FREQ=DAILY;COUNT=3;INTERVAL=2");
 
             Assert.Equal(Day.AddHours(9), (await Call(s => s.Get(_app, count.Id))).StartRecurrence);
             Assert.Equal(new DateTime(2027, 4, 1), (await Call(s => s.Get(_app, until.Id))).EndRecurrence);
             Assert.Equal(Day.AddDays(5).AddHours(9), (await Call(s => s.Get(_app, count.Id))).EndRecurrence);
             Assert.Equal(DateTime.MaxValue, (await Call(s => s.Get(_app, open.Id))).EndRecurrence);
+            Assert.Equal(new[] { "Every other 14 09" }, Titles(await Call(s => s.ListByOwnerDays(_app, _owner, Day.AddDays(4), Day.AddDays(5)))).Where(x => x.StartsWith("Every")));
         }
 
         [Fact]
@@ -64,11 +66,11 @@ namespace GALREVAN.BaseService.Tests
         {
             var saved = await Save("Cancelled", Day.AddHours(9));
 
-            await Call(s => s.Delete(_app, saved.Id, "No room"));
+            Assert.Equal("No room", (await Call(s => s.Delete(_app, saved.Id, "No room"))).DeletedReason);
 
             Assert.Null(await Call(s => s.Get(_app, saved.Id)));
             Assert.Empty(await Call(s => s.ListByOwnerDays(_app, _owner, Day, Day.AddDays(1))));
-            Assert.Equal("No room", Assert.Single(await Call(s => s.ListByFilter(_app, "Cancelled", "", ""))).DeletedReason);
+            Assert.Empty(await Call(s => s.ListByFilter(_app, "Cancelled", "", "")));
         }
 
         [Fact]
@@ -130,7 +132,7 @@ namespace GALREVAN.BaseService.Tests
         }
 
         [Fact]
-        public async Task SuggestionsAreTheFreeWholeHoursOfEachUser()
+        public async Task SuggestionsAreTheWholeHoursThatEveryUserHasFree()
         {
             var first = Guid.NewGuid();
             var second = Guid.NewGuid();
@@ -139,7 +141,7 @@ namespace GALREVAN.BaseService.Tests
 
             var result = await Call(s => s.SuggestionTimeByListOfUsers(_app, new List<Guid> { first, second }, Day.AddHours(7.5), Day.AddHours(12)));
 
-            Assert.Equal(new[] { 8, 10, 11, 9 }, result.Select(x => x.Hour));
+            Assert.Equal(new[] { 8, 11 }, result.Select(x => x.Hour));
         }
 
         [Fact]

@@ -35,8 +35,7 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
         Task<IList<Guid>> ListBusyByListOfUser(Guid applicationId, Guid eventId, List<Guid> dataUsers, DateTime start, DateTime end);
 
         /// <summary>
-        /// Returns free hour starts gathered over all users, not slots that are common to all of
-        /// them.
+        /// Returns the free hour starts that are common to all the users.
         /// </summary>
         Task<IList<DateTime>> SuggestionTimeByListOfUsers(Guid applicationId, List<Guid> dataUsers, DateTime start, DateTime end);
 

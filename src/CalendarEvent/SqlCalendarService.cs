@@ -117,9 +117,12 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
                     calendarEvent.StartRecurrence = calendarEvent.StartTime;
                     calendarEvent.EndRecurrence = GetEndRecurrenceDate(calendarEvent);
                 }
-                // An Id that does not exist for this application makes updateEvent null, and the
-                // next line then throws.
+                // An Id that does not exist for this application is not found: null is returned.
                 var updateEvent = await _dataContext.CalendarEvents.FirstOrDefaultAsync(x => x.ApplicationId == calendarEvent.ApplicationId && x.Id == calendarEvent.Id);
+                if (updateEvent == null)
+                {
+                    return null;
+                }
                 updateEvent.ObjectId = calendarEvent.ObjectId;
                 updateEvent.ObjectName = calendarEvent.ObjectName;
                 updateEvent.ObjectInfo = calendarEvent.ObjectInfo;
@@ -146,18 +149,20 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
                 updateEvent.Title = calendarEvent.Title;
                 _dataContext.CalendarEvents.Update(updateEvent);
             }
-            // The cache is invalidated before the save, so a Get that runs between the two calls
-            // can cache the old row again.
-            InvalidCache(calendarEvent.Id);
             await _dataContext.SaveChangesAsync();
+            InvalidCache(calendarEvent.Id);
             return calendarEvent;
         }
 
         public async Task<Entities.CalendarEvent> Delete(Guid applicationId, Guid id, string deleteReason)
         {
-            // A missing row makes eventEntity null, which then throws. The row is kept and only
-            // marked as deleted.
+            // A missing row is not found: null is returned. The row is kept and only marked as
+            // deleted.
             var eventEntity = await _dataContext.CalendarEvents.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+            if (eventEntity == null)
+            {
+                return null;
+            }
             eventEntity.IsDeleted = true;
             eventEntity.DeletedReason = deleteReason;
             _dataContext.CalendarEvents.Update(eventEntity);
@@ -198,8 +203,8 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
         }
 
         /// <summary>
-        /// Returns the start times of free periods within start..end for the given users. The order
-        /// follows dataUsers and then each user's periods.
+        /// Returns the start times of the periods within start..end at which all the given users are
+        /// free, in time order.
         /// </summary>
         public async Task<IList<DateTime>> SuggestionTimeByListOfUsers(Guid applicationId, List<Guid> dataUsers, DateTime start, DateTime end)
         {
@@ -209,34 +214,27 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
             // As in ListByListOfUser, an event without an owner is matched by its attendees alone.
             var listFillter = listTwo.Where(x => { return ((x.OwnerId != null && dataUsers.Contains(x.OwnerId.Value)) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
-            List<DateTime> finalResult = new List<DateTime>();
+            List<DateTime>? finalResult = null;
 
             foreach (var uid in dataUsers)
             {
-                // Each user's free slots are worked out separately, then merged with duplicates
-                // removed. The result is free time for any one user, not time when all of them are
-                // free together.
+                // Each user's free slots are worked out separately; only the slots that every user
+                // has free are kept.
                 var listEvent = listFillter.Where(x => { return ((x.OwnerId == uid) || x.Attendees.Contains(uid.ToString())); }).ToList();
 
                 var listRT = GetListOfFreeTime(listEvent, start, end);
 
-                foreach (var rTime in listRT)
-                {
-                    var isExist = finalResult.Any(x => x == rTime);
-                    if (!isExist)
-                        finalResult.Add(rTime);
-                }
+                finalResult = finalResult == null ? listRT : finalResult.Intersect(listRT).ToList();
             }
 
-            return finalResult;
+            return finalResult ?? new List<DateTime>();
         }
 
         public async Task<IList<Entities.CalendarEvent>> ListByFilter(Guid applicationId, string title, string location, string attendees)
         {
-            // Unlike the other queries, this one does not filter out soft-deleted events and does
-            // not expand recurring events.
+            // Unlike the other queries, this one does not expand recurring events.
             var results = await _dataContext.CalendarEvents
-                .Where(x => x.ApplicationId == applicationId
+                .Where(x => x.ApplicationId == applicationId && x.IsDeleted == false
                             && (string.IsNullOrEmpty(title) || x.Title.Contains(title))
                             && (string.IsNullOrEmpty(location) || x.Location.Contains(location))
                             && (string.IsNullOrEmpty(attendees) || x.Attendees.Contains(attendees))
@@ -362,8 +360,8 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
             var recurrencePatternMax = calEventIcal.RecurrenceRules.Max();
 
-            // UNTIL takes precedence over COUNT. With neither set, the series is treated as
-            // open-ended and runs to DateTime.MaxValue.
+            // UNTIL takes precedence over COUNT, which counts occurrences INTERVAL units apart. With
+            // neither set, the series is treated as open-ended and runs to DateTime.MaxValue.
             if (recurrencePatternMax.Until != null)
             {
                 end = recurrencePatternMax.Until.Value;
@@ -377,27 +375,27 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
                 }
                 if (recurrencePatternMax.Frequency == FrequencyType.Minutely)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddMinutes(recurrencePatternMax.Count.Value);
+                    end = calendarEvent.StartRecurrence.Value.AddMinutes(recurrencePatternMax.Count.Value * recurrencePatternMax.Interval);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Hourly)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddHours(recurrencePatternMax.Count.Value);
+                    end = calendarEvent.StartRecurrence.Value.AddHours(recurrencePatternMax.Count.Value * recurrencePatternMax.Interval);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Daily)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddDays(recurrencePatternMax.Count.Value);
+                    end = calendarEvent.StartRecurrence.Value.AddDays(recurrencePatternMax.Count.Value * recurrencePatternMax.Interval);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Weekly)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddDays((recurrencePatternMax.Count.Value) * 7);
+                    end = calendarEvent.StartRecurrence.Value.AddDays((recurrencePatternMax.Count.Value * recurrencePatternMax.Interval) * 7);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Monthly)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddMonths(recurrencePatternMax.Count.Value);
+                    end = calendarEvent.StartRecurrence.Value.AddMonths(recurrencePatternMax.Count.Value * recurrencePatternMax.Interval);
                 }
                 else if (recurrencePatternMax.Frequency == FrequencyType.Yearly)
                 {
-                    end = calendarEvent.StartRecurrence.Value.AddYears(recurrencePatternMax.Count.Value);
+                    end = calendarEvent.StartRecurrence.Value.AddYears(recurrencePatternMax.Count.Value * recurrencePatternMax.Interval);
                 }
             }
             else

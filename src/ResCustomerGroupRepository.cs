@@ -55,7 +55,7 @@ namespace GALREVAN.BaseService.Business
         {
             queryModel.PageSize ??= 20;
             queryModel.CurrentPage ??= 1;
-            var cacheKey = BuildCacheMasterKey();
+            var cacheKey = $"{CachePrefix}{applicationId}-{queryModel.CurrentPage}-{queryModel.PageSize}-{queryModel.Sort}";
             return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
                 var query = _dataContext.ResCustomerGroup.Where(x => x.ApplicationId == applicationId);
@@ -74,10 +74,11 @@ namespace GALREVAN.BaseService.Business
         public virtual async Task<Entities.ResCustomerGroup> GetAsync(Guid applicationId, Guid id)
         {
             var cacheKey = BuildCacheKey(id);
-            return await _cacheService.GetOrCreate(cacheKey, async () =>
+            var customerGroup = await _cacheService.GetOrCreate(cacheKey, async () =>
             {
                 return await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             });
+            return customerGroup?.ApplicationId == applicationId ? customerGroup : null;
         }
         public virtual async Task<Entities.ResCustomerGroup> SaveAsync(Guid applicationId, Entities.ResCustomerGroup customerGroup, Guid actorId)
         {
@@ -106,7 +107,9 @@ namespace GALREVAN.BaseService.Business
                     throw new ArgumentException("ResCustomerGroupNotFound");
                 }
                 var userMap = await GetAsync(applicationId, customerGroup.Id);
-                userMap = AutoMapperUtils.GetIgnoreNullMapper<ResPartnerEntity, ResPartnerEntity>().Map<Entities.ResCustomerGroup, Entities.ResCustomerGroup>(customerGroup, userMap);
+                customerGroup.CreatedOnDate = userMap.CreatedOnDate;
+                customerGroup.CreatedByUserId = userMap.CreatedByUserId;
+                customerGroup = AutoMapperUtils.GetIgnoreNullMapper<ResPartnerEntity, ResPartnerEntity>().Map<Entities.ResCustomerGroup, Entities.ResCustomerGroup>(customerGroup, userMap);
                 customerGroup.ApplicationId = applicationId;
                 customerGroup.LastModifiedOnDate = DateTime.Now;
                 customerGroup.LastModifiedByUserId = actorId;
@@ -147,6 +150,10 @@ namespace GALREVAN.BaseService.Business
                     }
                     await _dataContext.SaveChangesAsync();
                     transaction.Commit();
+                    foreach (var id in deleteIds)
+                    {
+                        InvalidCache(id);
+                    }
                     return true;
                 }
                 catch (Exception ex)

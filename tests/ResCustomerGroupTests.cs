@@ -33,13 +33,15 @@ namespace GALREVAN.BaseService.Tests
         [Fact]
         public async Task UpdateAsAnApiCallerSendsIt()
         {
-            var saved = await Save("Retail");
+            var parent = await Save("Parent");
+            var saved = await Save("Retail", parent.Id);
 
             await Call(s => s.SaveAsync(_app, new Entities.ResCustomerGroup { Id = saved.Id, Name = "Wholesale" }, _actor));
 
             var read = await Call(s => s.GetAsync(_app, saved.Id));
             Assert.Equal("Wholesale", read.Name);
             Assert.Equal(_actor, read.LastModifiedByUserId);
+            Assert.Equal((parent.Id, _actor), (read.ParentId, read.CreatedByUserId));
         }
 
         [Fact]
@@ -108,9 +110,11 @@ namespace GALREVAN.BaseService.Tests
 
             await Assert.ThrowsAsync<ArgumentException>(() => Call(s => s.DeleteManyAsync(_app, new[] { first.Id, Guid.NewGuid() })));
             Assert.Equal(new[] { "First", "Kept", "Second" }, await Names(new ResCustomerGroupQueryModel()));
+            Assert.NotNull(await Call(s => s.GetAsync(_app, second.Id)));
 
             Assert.True(await Call(s => s.DeleteManyAsync(_app, new[] { first.Id, second.Id })));
             Assert.Equal(new[] { "Kept" }, await Names(new ResCustomerGroupQueryModel()));
+            Assert.Null(await Call(s => s.GetAsync(_app, second.Id)));
         }
 
         [Fact]

@@ -114,7 +114,9 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
                 {
                     throw new ArgumentException("ResCustomerGroupNotFound");
                 }
-                item = AutoMapperUtils.GetIgnoreNullMapper<ResPartnerEntity, ResPartnerEntity>().Map(customerGroup, item);
+                customerGroup.CreatedOnDate = item.CreatedOnDate;
+                customerGroup.CreatedByUserId = item.CreatedByUserId;
+                customerGroup = AutoMapperUtils.GetIgnoreNullMapper<ResPartnerEntity, ResPartnerEntity>().Map(customerGroup, item);
                 customerGroup.ApplicationId = applicationId;
                 customerGroup.LastModifiedOnDate = DateTime.Now;
                 customerGroup.LastModifiedByUserId = actorId;
@@ -162,6 +164,10 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
                 }
                 await _dataContext.SaveChangesAsync();
                 transaction.Commit();
+                foreach (var id in deleteIds)
+                {
+                    InvalidCache(id);
+                }
                 return true;
             }
             catch (Exception ex)

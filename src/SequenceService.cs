@@ -4,6 +4,7 @@ using GALREVAN.BaseService.DB;
 using GALREVAN.Framework.Cache;
 using GALREVAN.BaseService.Entities;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 
 namespace GALREVAN.BaseService.Business
 {
@@ -33,8 +34,12 @@ namespace GALREVAN.BaseService.Business
         {
             var result = new NextSequenceModel();
 
+            using var transaction = _dataContext.Database.BeginTransaction();
+            // The row is locked before it is read, so a concurrent call waits until this one has
+            // stored its number and then reads that.
+            await _dataContext.Sequences.Where(s => s.Id == id && s.ApplicationId == applicationId).ExecuteUpdateAsync(s => s.SetProperty(x => x.NumberNext, x => x.NumberNext));
             var sequence = _dataContext.Sequences
-                .Where(s => s.Id == id)
+                .Where(s => s.Id == id && s.ApplicationId == applicationId)
                 .FirstOrDefault();
             // An unknown id throws instead of returning an empty result.
             if (sequence == null)
@@ -52,6 +57,8 @@ namespace GALREVAN.BaseService.Business
             // Store the issued number so the next request continues from it.
             sequence.NumberNext = nextSequence;
             _dataContext.Sequences.Update(sequence);
+            await _dataContext.SaveChangesAsync();
+            transaction.Commit();
 
             return await Task.Run(() =>
             {
@@ -63,9 +70,11 @@ namespace GALREVAN.BaseService.Business
         {
             var result = new NextSequenceModel();
 
-            // If several sequences share a code, the first match is used.
+            using var transaction = _dataContext.Database.BeginTransaction();
+            await _dataContext.Sequences.Where(s => s.Code == code && s.ApplicationId == applicationId).ExecuteUpdateAsync(s => s.SetProperty(x => x.NumberNext, x => x.NumberNext));
+            // If several sequences of the application share a code, the first match is used.
             var sequence = _dataContext.Sequences
-                .Where(s => s.Code == code)
+                .Where(s => s.Code == code && s.ApplicationId == applicationId)
                 .FirstOrDefault();
             if (sequence == null)
             {
@@ -78,6 +87,8 @@ namespace GALREVAN.BaseService.Business
 
             sequence.NumberNext = nextSequence;
             _dataContext.Sequences.Update(sequence);
+            await _dataContext.SaveChangesAsync();
+            transaction.Commit();
 
             return await Task.Run(() =>
             {

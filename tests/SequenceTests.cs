@@ -1,5 +1,8 @@
 using GALREVAN.BaseService.Business.Sequence;
 using GALREVAN.BaseService.Business.Sequence.Models;
+using GALREVAN.BaseService.DB;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace GALREVAN.BaseService.Tests
@@ -45,10 +48,11 @@ namespace GALREVAN.BaseService.Tests
         {
             var saved = await Save("INV");
 
-            await Call(s => s.SaveAsync(_app, new Entities.Sequence { Id = saved!.Id, Code = "BILL", Name = "Bills", Prefix = "B", NumberNext = 7 }));
+            await Call(s => s.SaveAsync(_app, new Entities.Sequence { Id = saved!.Id, Code = "BILL", Name = "Bills", Prefix = "B", Suffix = "/C", NumberNext = 7, NumberIncrement = 3, Padding = 2, IsActive = true, Implementation = "Yearly" }));
 
             var read = await Call(s => s.FindAsync(_app, saved!.Id));
-            Assert.Equal(("BILL", "Bills", "B", 7, 5), (read!.Code, read.Name, read.Prefix, read.NumberNext, read.Padding));
+            Assert.Equal(("BILL", "Bills", "B", 7, 2), (read!.Code, read.Name, read.Prefix, read.NumberNext, read.Padding));
+            Assert.Equal(("/C", 3, true, "Yearly"), (read.Suffix, read.NumberIncrement, read.IsActive, read.Implementation));
         }
 
         [Fact]
@@ -66,6 +70,23 @@ namespace GALREVAN.BaseService.Tests
             Assert.Equal(46, await StoredNumberNext("INV"));
             Assert.Null(await Call(s => s.GetNextSequenceById(_app, Guid.NewGuid())));
             Assert.Null(await Call(s => s.GetNextSequenceByCode(_app, "NONE")));
+        }
+
+        [Fact]
+        public async Task ConcurrentRequestsGetDistinctNumbers()
+        {
+            var saved = await Save("INV");
+            using var scope = _provider.CreateScope();
+            var otherRequest = scope.ServiceProvider.GetRequiredService<BaseServiceDbContext>();
+            var transaction = await otherRequest.Database.BeginTransactionAsync();
+            await otherRequest.Sequences.Where(x => x.Id == saved!.Id).ExecuteUpdateAsync(s => s.SetProperty(x => x.Name, "Busy"));
+
+            var requests = new[] { Call(s => s.GetNextSequenceById(_app, saved!.Id)), Call(s => s.GetNextSequenceByCode(_app, "INV")) };
+            await Task.Delay(500);
+            await transaction.CommitAsync();
+
+            Assert.Equal(new[] { "INV00042/A", "INV00044/A" }, (await Task.WhenAll(requests)).Select(x => x!.Value).OrderBy(x => x));
+            Assert.Equal(46, await StoredNumberNext("INV"));
         }
 
         [Fact]

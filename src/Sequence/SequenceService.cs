@@ -62,6 +62,10 @@ namespace GALREVAN.BaseService.Business.Sequence
         {
             var res = new NextSequenceModel();
 
+            using var transaction = _dataContext.Database.BeginTransaction();
+            // The row is locked before it is read, so a concurrent call waits until this one has
+            // stored the next counter and then reads that.
+            await _dataContext.Sequences.Where(s => s.Id == id && s.ApplicationId == applicationId).ExecuteUpdateAsync(s => s.SetProperty(x => x.NumberNext, x => x.NumberNext));
             var sequence = _dataContext.Sequences.Where(s => s.Id == id && s.ApplicationId == applicationId).FirstOrDefault();
             if (sequence == null)
             {
@@ -75,6 +79,7 @@ namespace GALREVAN.BaseService.Business.Sequence
             sequence.NumberNext += sequence.NumberIncrement;
             _dataContext.Sequences.Update(sequence);
             await _dataContext.SaveChangesAsync();
+            transaction.Commit();
             this.InvalidCache(sequence.Id);
             return res;
         }
@@ -86,6 +91,9 @@ namespace GALREVAN.BaseService.Business.Sequence
         {
             var res = new NextSequenceModel();
 
+            using var transaction = _dataContext.Database.BeginTransaction();
+            // As in GetNextSequenceById, the row is locked before it is read.
+            await _dataContext.Sequences.Where(s => s.Code == code && s.ApplicationId == applicationId).ExecuteUpdateAsync(s => s.SetProperty(x => x.NumberNext, x => x.NumberNext));
             var sequence = _dataContext.Sequences.Where(s => s.Code == code && s.ApplicationId == applicationId).FirstOrDefault();
             if (sequence == null)
             {
@@ -100,6 +108,7 @@ namespace GALREVAN.BaseService.Business.Sequence
                 sequence.NumberNext += sequence.NumberIncrement;
                 _dataContext.Sequences.Update(sequence);
                 await _dataContext.SaveChangesAsync();
+                transaction.Commit();
                 // Clears the id key and, through "sequence-*", every other sequence key.
                 this.InvalidCache(sequence.Id);
             }
@@ -153,8 +162,8 @@ namespace GALREVAN.BaseService.Business.Sequence
             var sequence = await FindAsync(appId, model.Id);
             if (sequence == null)
             {
-                // Only a new record takes the caller's application id; on update only Code, Name,
-                // Prefix and NumberNext are copied.
+                // Only a new record takes the caller's application id; on update the other fields
+                // are copied.
                 model.CreatedOnDate = DateTime.Now;
                 model.LastModifiedOnDate = DateTime.Now;
                 model.ApplicationId = appId;
@@ -167,14 +176,18 @@ namespace GALREVAN.BaseService.Business.Sequence
                 sequence.Name = model.Name;
                 sequence.Prefix = model.Prefix;
                 sequence.NumberNext = model.NumberNext;
+                sequence.Implementation = model.Implementation;
+                sequence.IsActive = model.IsActive;
+                sequence.Suffix = model.Suffix;
+                sequence.NumberIncrement = model.NumberIncrement;
+                sequence.Padding = model.Padding;
                 _dataContext.Sequences.Update(sequence);
             }
             await _dataContext.SaveChangesAsync();
 
             this.InvalidCache(model.Id);
 
-            // The response is mapped from the caller's model, not from the stored entity, so on
-            // update fields that were not copied can differ from what was saved.
+            // The response is mapped from the caller's model, whose fields were all stored.
             return AutoMapperUtils.GetMapper<GALREVAN.BaseService.Entities.Sequence, SequenceCreatedResponseModel>().Map<GALREVAN.BaseService.Entities.Sequence, SequenceCreatedResponseModel>(model);
         }
 

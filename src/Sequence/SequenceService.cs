@@ -256,12 +256,14 @@ namespace GALREVAN.BaseService.Business.Sequence
                 sequence.LastModifiedOnDate = DateTime.UtcNow;
                 _dataContext.Update(sequence);
                 res.Add(sequence);
-                // The cache is cleared before SaveChangesAsync; if the save fails the cache is
-                // already empty and the database is unchanged.
-                this.InvalidCache(sequence.Id);
             }
            
             await _dataContext.SaveChangesAsync();
+            // The cache is cleared after the save, so a read in between cannot cache the old row.
+            foreach (var sequence in res)
+            {
+                this.InvalidCache(sequence.Id);
+            }
 
             return res;
         }

@@ -52,9 +52,9 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
         public async Task<IList<Entities.CalendarEvent>> ListByAttendee(Guid applicationId, Guid attendeeId, DateTime start, DateTime end)
         {
-            var listTwo = await ListByAppAndTime(applicationId, start, end);
+            var listInRange = await ListByAppAndTime(applicationId, start, end);
             // Attendees is matched as a substring of the id text, not as a parsed list.
-            var result = listTwo.Where(x => ((x.OwnerId != null && x.OwnerId == attendeeId) || x.Attendees.Contains(attendeeId.ToString()))).ToList();
+            var result = listInRange.Where(x => ((x.OwnerId != null && x.OwnerId == attendeeId) || x.Attendees.Contains(attendeeId.ToString()))).ToList();
             
             return result;
         }
@@ -63,10 +63,10 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
         {
             try
             {
-                var listTwo = await ListByAppAndTime(applicationId, start, end);
+                var listInRange = await ListByAppAndTime(applicationId, start, end);
                 // When ownerId is null, no owner filter is applied and every event in the range is
                 // returned.
-                var result = listTwo.Where(x => x.OwnerId.Equals(ownerId) || !ownerId.HasValue).ToList();
+                var result = listInRange.Where(x => x.OwnerId.Equals(ownerId) || !ownerId.HasValue).ToList();
                 
                 return result;
             }
@@ -173,26 +173,26 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
         public async Task<IList<Entities.CalendarEvent>> ListByListOfUser(Guid applicationId, List<Guid> listOfUser, DateTime start, DateTime end)
         {
-            var listTwo = await ListByAppAndTime(applicationId, start, end);
+            var listInRange = await ListByAppAndTime(applicationId, start, end);
 
             var listOfUserString = listOfUser.Select(x => { return x.ToString(); });
 
             // An event without an owner is matched by its attendees alone. AttendeesList must not
             // be null.
-            var result = listTwo.Where(x => { return ((x.OwnerId != null && listOfUser.Contains(x.OwnerId.Value)) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
+            var result = listInRange.Where(x => { return ((x.OwnerId != null && listOfUser.Contains(x.OwnerId.Value)) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
             return result;
         }
 
         public async Task<IList<Guid>> ListBusyByListOfUser(Guid applicationId, Guid eventId, List<Guid> dataUsers, DateTime start, DateTime end)
         {
-            var listTwo = await ListByAppAndTime(applicationId, start, end);
+            var listInRange = await ListByAppAndTime(applicationId, start, end);
 
             List<Guid> result = new List<Guid>();
             foreach (var uid in dataUsers)
             {
                 // The event given by eventId is skipped, so when an existing event is edited its
                 // own attendees are not reported as busy because of it.
-                var isExist = listTwo.FirstOrDefault(x => { return (x.Id != eventId) && ((x.OwnerId == uid) || x.Attendees.Contains(uid.ToString())); });
+                var isExist = listInRange.FirstOrDefault(x => { return (x.Id != eventId) && ((x.OwnerId == uid) || x.Attendees.Contains(uid.ToString())); });
                 if (isExist != null)
                 {
                     result.Add(uid);
@@ -208,23 +208,23 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
         /// </summary>
         public async Task<IList<DateTime>> SuggestionTimeByListOfUsers(Guid applicationId, List<Guid> dataUsers, DateTime start, DateTime end)
         {
-            var listTwo = await ListByAppAndTime(applicationId, start, end);
+            var listInRange = await ListByAppAndTime(applicationId, start, end);
 
             var listOfUserString = dataUsers.Select(x => { return x.ToString(); });
 
             // As in ListByListOfUser, an event without an owner is matched by its attendees alone.
-            var listFillter = listTwo.Where(x => { return ((x.OwnerId != null && dataUsers.Contains(x.OwnerId.Value)) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
+            var listFilter = listInRange.Where(x => { return ((x.OwnerId != null && dataUsers.Contains(x.OwnerId.Value)) || x.AttendeesList.Intersect(listOfUserString).Any()); }).ToList();
             List<DateTime>? finalResult = null;
 
             foreach (var uid in dataUsers)
             {
                 // Each user's free slots are worked out separately; only the slots that every user
                 // has free are kept.
-                var listEvent = listFillter.Where(x => { return ((x.OwnerId == uid) || x.Attendees.Contains(uid.ToString())); }).ToList();
+                var listEvent = listFilter.Where(x => { return ((x.OwnerId == uid) || x.Attendees.Contains(uid.ToString())); }).ToList();
 
-                var listRT = GetListOfFreeTime(listEvent, start, end);
+                var listFreeTime = GetListOfFreeTime(listEvent, start, end);
 
-                finalResult = finalResult == null ? listRT : finalResult.Intersect(listRT).ToList();
+                finalResult = finalResult == null ? listFreeTime : finalResult.Intersect(listFreeTime).ToList();
             }
 
             return finalResult ?? new List<DateTime>();
@@ -261,7 +261,7 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
 
             var listRecurring = result.Where(x => !string.IsNullOrEmpty(x.RRULE));
 
-            List<Entities.CalendarEvent> listTwo = new List<Entities.CalendarEvent>();
+            List<Entities.CalendarEvent> listOccurrence = new List<Entities.CalendarEvent>();
 
             foreach (var rec in listRecurring)
             {
@@ -274,13 +274,13 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
                     var newRec = JsonSerializer.Deserialize<Entities.CalendarEvent>(recString);
                     newRec.StartTime = occ.Period.StartTime.Value;
                     newRec.EndTime = occ.Period.EffectiveEndTime!.Value;
-                    listTwo.Add(newRec);
+                    listOccurrence.Add(newRec);
                 }
             }
 
             // Single events keep the database StartTime order and expanded occurrences come after
             // them, so the combined list is not sorted by time overall.
-            listNormal.AddRange(listTwo);
+            listNormal.AddRange(listOccurrence);
             return listNormal;
         }
 
@@ -415,18 +415,18 @@ namespace GALREVAN.BaseService.Business.CalendarEvent
         /// </summary>
         private List<DateTime> GetListOfFreeTime(List<Entities.CalendarEvent> listEvent, DateTime start, DateTime end)
         {
-            var calId = new CalendarPeriodCollectorFilter();
-            calId.CollectingHours.Add(new HourRange(0, 24));
-            var calLocal1 = new CalendarTimeRange(start, end);
+            var collectorFilter = new CalendarPeriodCollectorFilter();
+            collectorFilter.CollectingHours.Add(new HourRange(0, 24));
+            var searchRange = new CalendarTimeRange(start, end);
 
             List<DateTime> result = new List<DateTime>();
 
             foreach (var ev in listEvent)
             {
-                calId.ExcludePeriods.Add(new TimeBlock(ev.StartTime, ev.EndTime));
+                collectorFilter.ExcludePeriods.Add(new TimeBlock(ev.StartTime, ev.EndTime));
             }
 
-            var calendarExtractor = new CalendarPeriodCollector(calId, calLocal1, SeekDirection.Forward);
+            var calendarExtractor = new CalendarPeriodCollector(collectorFilter, searchRange, SeekDirection.Forward);
             calendarExtractor.CollectHours(); // Executing the collection
             foreach (var res in calendarExtractor.Periods)
             {

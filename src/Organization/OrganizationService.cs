@@ -8,10 +8,10 @@ namespace GALREVAN.BaseService.Business.Organization
     /// </summary>
     public class OrganizationService : IOrganizationService
     {
-        private readonly IOrganizationRepository _baseogranizationRepository;
+        private readonly IOrganizationRepository _baseOrganizationRepository;
         public OrganizationService(IOrganizationRepository baseOrganizationRepository)
         {
-            _baseogranizationRepository = baseOrganizationRepository;
+            _baseOrganizationRepository = baseOrganizationRepository;
         }
         public async Task<Pagination<Entities.Organization>> GetAllAsync(Guid applicationId, OrganizationQueryModel queryModel)
         {  
@@ -20,7 +20,7 @@ namespace GALREVAN.BaseService.Business.Organization
             queryModel.PageSize = queryModel.PageSize.HasValue ? queryModel.PageSize.Value : 20;
             queryModel.CurrentPage = queryModel.CurrentPage.HasValue ? queryModel.CurrentPage.Value : 1;
 
-            return await _baseogranizationRepository.GetAllAsync(applicationId, queryModel);
+            return await _baseOrganizationRepository.GetAllAsync(applicationId, queryModel);
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace GALREVAN.BaseService.Business.Organization
         /// </summary>
         public async Task<Pagination<Entities.Organization>> GetFilterAsync(Guid applicationId, OrganizationQueryModel queryModel)
         {
-            return await _baseogranizationRepository.GetFilterAsync(applicationId, queryModel);
+            return await _baseOrganizationRepository.GetFilterAsync(applicationId, queryModel);
         }
 
         /// <summary>
@@ -37,17 +37,17 @@ namespace GALREVAN.BaseService.Business.Organization
         /// </summary>
         public async Task<Pagination<Entities.Organization>> GetAllByUserAsync(Guid applicationId, Guid userId, OrganizationQueryModel queryModel)
         {
-            return await _baseogranizationRepository.GetAllByUserAsync(applicationId, userId, queryModel);
+            return await _baseOrganizationRepository.GetAllByUserAsync(applicationId, userId, queryModel);
         }
 
         public async Task<Entities.Organization> GetAsync(Guid applicationId, Guid id)
         {
-            return await _baseogranizationRepository.GetAsync(applicationId, id);
+            return await _baseOrganizationRepository.GetAsync(applicationId, id);
         }
 
         public async Task<Entities.Organization> GetByCodeAsync(Guid applicationId, string code)
         {
-            return await _baseogranizationRepository.GetByCodeAsync(applicationId, code);
+            return await _baseOrganizationRepository.GetByCodeAsync(applicationId, code);
         }
 
         /// <summary>
@@ -56,19 +56,19 @@ namespace GALREVAN.BaseService.Business.Organization
         /// </summary>
         public async Task<Entities.Organization> SaveAsync(Guid userId, Guid applicationId, Entities.Organization organization, Guid? oldParentId = null)
         {
-            return await _baseogranizationRepository.SaveAsync(userId, applicationId, organization, oldParentId); 
+            return await _baseOrganizationRepository.SaveAsync(userId, applicationId, organization, oldParentId); 
         }
 
         public async Task<Entities.Organization> DeleteAsync(Guid applicationId, Guid id)
         {
             // The null-conditional only guards the receiver; if the field were null the awaited
             // task would be null and awaiting it throws.
-            return await _baseogranizationRepository?.DeleteAsync(applicationId, id);
+            return await _baseOrganizationRepository?.DeleteAsync(applicationId, id);
         }
 
         public async Task<bool> DeleteManyAsync(Guid applicationId, Guid[] deleteIds)
         {
-            return await _baseogranizationRepository.DeleteManyAsync(applicationId, deleteIds);
+            return await _baseOrganizationRepository.DeleteManyAsync(applicationId, deleteIds);
         }
         
     }

@@ -106,10 +106,10 @@ namespace GALREVAN.BaseService.Business
                 {
                     throw new ArgumentException("ResCustomerGroupNotFound");
                 }
-                var userMap = await GetAsync(applicationId, customerGroup.Id);
-                customerGroup.CreatedOnDate = userMap.CreatedOnDate;
-                customerGroup.CreatedByUserId = userMap.CreatedByUserId;
-                customerGroup = AutoMapperUtils.GetIgnoreNullMapper<ResPartnerEntity, ResPartnerEntity>().Map<Entities.ResCustomerGroup, Entities.ResCustomerGroup>(customerGroup, userMap);
+                var item = await GetAsync(applicationId, customerGroup.Id);
+                customerGroup.CreatedOnDate = item.CreatedOnDate;
+                customerGroup.CreatedByUserId = item.CreatedByUserId;
+                customerGroup = AutoMapperUtils.GetIgnoreNullMapper<ResPartnerEntity, ResPartnerEntity>().Map<Entities.ResCustomerGroup, Entities.ResCustomerGroup>(customerGroup, item);
                 customerGroup.ApplicationId = applicationId;
                 customerGroup.LastModifiedOnDate = DateTime.Now;
                 customerGroup.LastModifiedByUserId = actorId;
@@ -121,16 +121,16 @@ namespace GALREVAN.BaseService.Business
         }
         public virtual async Task<Entities.ResCustomerGroup> DeleteAsync(Guid applicationId, Guid id)
         {
-            var organization = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
-            if (organization == null)
+            var customerGroup = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+            if (customerGroup == null)
             {
                 throw new ArgumentException("ResCustomerGroupNotFound");
             }
-            RecursiveDelete(organization, applicationId);
+            RecursiveDelete(customerGroup, applicationId);
             await _dataContext.SaveChangesAsync();
 
-            InvalidCache(organization.Id);
-            return organization;
+            InvalidCache(customerGroup.Id);
+            return customerGroup;
         }
 
         public virtual async Task<bool> DeleteManyAsync(Guid applicationId, Guid[] deleteIds)
@@ -141,12 +141,12 @@ namespace GALREVAN.BaseService.Business
                 {
                     foreach (var id in deleteIds)
                     {
-                        var organization = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
-                        if (organization == null)
+                        var customerGroup = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+                        if (customerGroup == null)
                         {
                             throw new ArgumentException("ResCustomerGroupNotFound");
                         }
-                        RecursiveDelete(organization, applicationId);
+                        RecursiveDelete(customerGroup, applicationId);
                     }
                     await _dataContext.SaveChangesAsync();
                     transaction.Commit();

@@ -133,15 +133,15 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
         /// <returns></returns>
         public virtual async Task<Entities.ResCustomerGroup> DeleteAsync(Guid applicationId, Guid id)
         {
-            var organization = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
-            if (organization == null)
+            var customerGroup = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+            if (customerGroup == null)
             {
                 throw new ArgumentException("ResCustomerGroupNotFound");
             }
-            RecursiveDelete(organization, applicationId);
+            RecursiveDelete(customerGroup, applicationId);
             await _dataContext.SaveChangesAsync();
-            InvalidCache(organization.Id);
-            return organization;
+            InvalidCache(customerGroup.Id);
+            return customerGroup;
         }
         /// <summary>
         /// Thực hiện xóa bản ghi theo Id
@@ -155,12 +155,12 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
             {
                 foreach (var id in deleteIds)
                 {
-                    var organization = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
-                    if (organization == null)
+                    var customerGroup = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+                    if (customerGroup == null)
                     {
                         throw new ArgumentException("ResCustomerGroupNotFound");
                     }
-                    RecursiveDelete(organization, applicationId);
+                    RecursiveDelete(customerGroup, applicationId);
                 }
                 await _dataContext.SaveChangesAsync();
                 transaction.Commit();

@@ -60,10 +60,7 @@ namespace GALREVAN.BaseService.Business
             await _dataContext.SaveChangesAsync();
             transaction.Commit();
 
-            return await Task.Run(() =>
-            {
-                return result;
-            });
+            return result;
         }
 
         public virtual async Task<NextSequenceModel> GetNextSequenceByCode(Guid applicationId, string code)
@@ -90,10 +87,7 @@ namespace GALREVAN.BaseService.Business
             await _dataContext.SaveChangesAsync();
             transaction.Commit();
 
-            return await Task.Run(() =>
-            {
-                return result;
-            });
+            return result;
         }
 
         public virtual async Task<Entities.Sequence> SaveAsync(Guid appId, Entities.Sequence model)

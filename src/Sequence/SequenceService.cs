@@ -52,7 +52,7 @@ namespace GALREVAN.BaseService.Business.Sequence
                 return await _dataContext.Sequences
                     .AsNoTracking()
                     .FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Code == code);
-            });;
+            });
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace GALREVAN.BaseService.Business.Sequence
         }
         private static string BuildCacheMasterKey()
         {
-            return "sequence-*";
+            return CachePrefix + "*";
         }
     }
 }

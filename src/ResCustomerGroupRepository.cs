@@ -104,7 +104,7 @@ namespace GALREVAN.BaseService.Business
                 var exists = await _dataContext.ResCustomerGroup.AnyAsync(x => x.ApplicationId == applicationId && x.Id == customerGroup.Id);
                 if (!exists)
                 {
-                    throw new ArgumentException("ResCustomerGroupNotFound");
+                    throw new ArgumentException(IResCustomerGroupRepository.Message_ResCustomerGroupNotFound);
                 }
                 var item = await GetAsync(applicationId, customerGroup.Id);
                 customerGroup.CreatedOnDate = item.CreatedOnDate;
@@ -124,7 +124,7 @@ namespace GALREVAN.BaseService.Business
             var customerGroup = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             if (customerGroup == null)
             {
-                throw new ArgumentException("ResCustomerGroupNotFound");
+                throw new ArgumentException(IResCustomerGroupRepository.Message_ResCustomerGroupNotFound);
             }
             RecursiveDelete(customerGroup, applicationId);
             await _dataContext.SaveChangesAsync();
@@ -144,7 +144,7 @@ namespace GALREVAN.BaseService.Business
                         var customerGroup = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
                         if (customerGroup == null)
                         {
-                            throw new ArgumentException("ResCustomerGroupNotFound");
+                            throw new ArgumentException(IResCustomerGroupRepository.Message_ResCustomerGroupNotFound);
                         }
                         RecursiveDelete(customerGroup, applicationId);
                     }

@@ -112,7 +112,7 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
                 var item = await GetAsync(applicationId, customerGroup.Id);
                 if (item == null || item.ApplicationId != applicationId)
                 {
-                    throw new ArgumentException("ResCustomerGroupNotFound");
+                    throw new ArgumentException(IResCustomerGroupRepository.Message_ResCustomerGroupNotFound);
                 }
                 customerGroup.CreatedOnDate = item.CreatedOnDate;
                 customerGroup.CreatedByUserId = item.CreatedByUserId;
@@ -136,7 +136,7 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
             var customerGroup = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             if (customerGroup == null)
             {
-                throw new ArgumentException("ResCustomerGroupNotFound");
+                throw new ArgumentException(IResCustomerGroupRepository.Message_ResCustomerGroupNotFound);
             }
             RecursiveDelete(customerGroup, applicationId);
             await _dataContext.SaveChangesAsync();
@@ -158,7 +158,7 @@ namespace GALREVAN.BaseService.Business.ResCustomerGroup
                     var customerGroup = await _dataContext.ResCustomerGroup.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
                     if (customerGroup == null)
                     {
-                        throw new ArgumentException("ResCustomerGroupNotFound");
+                        throw new ArgumentException(IResCustomerGroupRepository.Message_ResCustomerGroupNotFound);
                     }
                     RecursiveDelete(customerGroup, applicationId);
                 }
